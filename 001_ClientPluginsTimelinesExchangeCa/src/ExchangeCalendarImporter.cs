@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Exchange365WS;
+using Finkit.ManicTime.Client.DataSources;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Utilities;
+
+namespace ClientPlugins.Timelines.ExchangeCalendar
+{
+    /// <summary>
+    /// Builds timeline activities from calendar events, reading either a password-based Exchange
+    /// account or a signed-in Office 365 account.
+    /// </summary>
+    public static class ExchangeCalendarImporter
+    {
+        /// <summary>
+        /// Password credentials win over an access token when both are present; with neither,
+        /// throws InvalidOperationException("missing_credentials").
+        /// </summary>
+        public static Activity[] GetEvents(ExchangeCalendarTimeline timeline, Func<Group> getNewGroup, Func<Activity> getNewActivity, DateTime from, DateTime to, Office365CalendarService office365CalenderService, Func<string, string> decryptPassword, TimeSpan dayStartShift)
+        {
+            // Check the credentials configuration
+            if (timeline.Properties.TryGetValue("Password", out var password) && timeline.Properties.TryGetValue("Service", out var service))
+            {
+                // The stored password is decrypted only here, just before the Exchange call.
+                var calendarItems = ExchangeCalendar.GetTimelineDataForPeriod((string)service, decryptPassword((string)password), from, to);
+                return MakeManicTimeActivities(getNewActivity, getNewGroup, calendarItems.ToArray(), from, to, dayStartShift);
+            }
+
+            // Use the office 365 stuff
+            if (timeline.AccessToken != null)
+            {
+                var calendarItems = office365CalenderService.GetTimelineDataForPeriod(from, to, timeline);
+                return MakeManicTimeActivities(getNewActivity, getNewGroup, calendarItems.ToArray(), from, to, dayStartShift);
+            }
+
+            // Nothing is configured
+            throw new InvalidOperationException("missing_credentials");
+        }
+
+        private static Activity[] MakeManicTimeActivities(Func<Activity> getNewActivity, Func<Group> getNewGroup, Office365CalendarItem[] manicTimeEvents, DateTime from, DateTime to, TimeSpan dayStartShift)
+        {
+            var list = new List<Activity>();
+            var host = getNewGroup();
+            for (var i = 0; i < manicTimeEvents.Length; i++)
+            {
+                // The overlap test shifts the range by dayStartShift, but clipping below uses the
+                // unshifted from and to.
+                if (manicTimeEvents[i].IsCancelled || manicTimeEvents[i].End <= from.Add(dayStartShift) || manicTimeEvents[i].Start >= to.Add(dayStartShift))
+                {
+                    continue;
+                }
+
+                var activity = getNewActivity();
+                activity.SetName(manicTimeEvents[i].Subject);
+                activity.SetTag(manicTimeEvents[i].Subject);
+                // Location and attendee lines are appended after the body with no separator, so a
+                // body without a trailing newline runs into "Location:".
+                activity.SetDescription((manicTimeEvents[i].Description ?? "") + (!string.IsNullOrWhiteSpace(manicTimeEvents[i].Location) ? "Location: " + manicTimeEvents[i].Location + "\n" : "") + (manicTimeEvents[i].RequiredAttendee != null && manicTimeEvents[i].RequiredAttendee.Length > 0 ? "Required Attendees: " + string.Join(", ", manicTimeEvents[i].RequiredAttendee) + "\n" : ""));
+                // All activities from one call share the single group created before the loop.
+                activity.SetHost(host);
+                // Clips the event to the requested range, e.g. an event 08:00-10:00 with from
+                // 09:00 gives 09:00-10:00.
+                activity.SetTimeInterval(from <= manicTimeEvents[i].Start ? manicTimeEvents[i].Start : from, to >= manicTimeEvents[i].End ? manicTimeEvents[i].End : to);
+                list.Add(activity);
+            }
+
+            return list.ToArray();
+        }
+
+        /// <summary>
+        /// Exchange variant: it also marks non-Normal sensitivity as shareable and converts clipped
+        /// times with ToLocal.
+        /// </summary>
+        private static Activity[] MakeManicTimeActivities(Func<Activity> getNewActivity, Func<Group> getNewGroup, CalendarItemType[] manicTimeEvents, DateTime from, DateTime to, TimeSpan dayStartShift)
+        {
+            var list = new List<Activity>();
+            var host = getNewGroup();
+            for (var i = 0; i < manicTimeEvents.Length; i++)
+            {
+                if (manicTimeEvents[i].IsCancelled || manicTimeEvents[i].End <= from.Add(dayStartShift) || manicTimeEvents[i].Start >= to.Add(dayStartShift))
+                {
+                    continue;
+                }
+
+                var activity = getNewActivity();
+                activity.SetName(manicTimeEvents[i].Subject);
+                activity.SetTag(manicTimeEvents[i].Subject);
+                activity.SetIsShareable(manicTimeEvents[i].Sensitivity != CalendarItemSensitivityType.Normal);
+                activity.SetDescription((manicTimeEvents[i].TextBody ?? "") + (!string.IsNullOrWhiteSpace(manicTimeEvents[i].Location) ? "Location: " + manicTimeEvents[i].Location + "\n" : "") + (manicTimeEvents[i].RequiredAttendees != null && manicTimeEvents[i].RequiredAttendees.Length > 0 ? "Required Attendees: " + string.Join(", ", manicTimeEvents[i].RequiredAttendees.Select(r => r.Mailbox.EmailAddress)) + "\n" : ""));
+                activity.SetHost(host);
+                // ToLocal applies only when the event's own time is kept; a clipped bound uses
+                // from or to as passed in.
+                activity.SetTimeInterval(from <= manicTimeEvents[i].Start ? manicTimeEvents[i].Start.ToLocal() : from, to >= manicTimeEvents[i].End ? manicTimeEvents[i].End.ToLocal() : to);
+                list.Add(activity);
+            }
+
+            return list.ToArray();
+        }
+    }
+}

@@ -1,0 +1,116 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.Identity.Client;
+
+namespace ClientPlugins.Timelines.ExchangeCalendar
+{
+    public class Office365Authentication
+    {
+        private readonly Office365Credentials _globalCredentials;
+        private byte[] _serializedTokenCache;
+
+        private const string LogPrefix = "MsalV3";
+
+        public Office365Authentication(Office365Credentials globalCredentials)
+        {
+            _globalCredentials = globalCredentials;
+        }
+
+        public async Task AuthenticateAsync()
+        {
+            var app = PublicClientApplicationBuilder.Create(ExchangeCalendarLoaderPluginConstants.ApiClientId)
+                .WithTenantId(ExchangeCalendarLoaderPluginConstants.ApiTenant)
+                .Build();
+            // The handler named "Before" is registered as the after-access callback, so any cache
+            // change made during interactive sign-in is captured into _serializedTokenCache.
+            app.UserTokenCache.SetAfterAccess(SetBeforeAccessNotificationAsync);
+            var authResult = await app.AcquireTokenInteractive(new[] { ExchangeCalendarLoaderPluginConstants.ApiRequiredScopes }).ExecuteAsync();
+
+            _globalCredentials.SetGlobalCredentials(authResult, _serializedTokenCache, LogPrefix);
+        }
+
+        public async Task RefreshTokenSilentlyAsync(bool shouldAuthenticate)
+        {
+            try
+            {
+                // Seeds the cache from stored credentials; it stays null when nothing was saved,
+                // and then no deserialization happens.
+                _serializedTokenCache = _globalCredentials.SerializedTokenCache;
+                if (shouldAuthenticate)
+                {
+                    await AuthenticateAsync().ConfigureAwait(false);
+                }
+                else
+                {
+                    var app = PublicClientApplicationBuilder.Create(ExchangeCalendarLoaderPluginConstants.ApiClientId)
+                        .WithTenantId(ExchangeCalendarLoaderPluginConstants.ApiTenant).Build();
+                    // The "After" handler is wired as before-access, so the saved cache is loaded
+                    // before accounts are read and silent acquisition runs.
+                    app.UserTokenCache.SetBeforeAccess(SetAfterAccessNotificationAsync);
+
+                    var accounts = await app.GetAccountsAsync().ConfigureAwait(false);
+
+                    // Registered after GetAccountsAsync so that only the silent acquisition's
+                    // cache changes are written back.
+                    app.UserTokenCache.SetAfterAccess(SetBeforeAccessNotificationAsync);
+
+                    // If the cache holds no account, FirstOrDefault passes null and MSAL is
+                    // expected to raise MsalUiRequiredException, which leads to interactive
+                    // sign-in below.
+                    var authResult = await app.AcquireTokenSilent(new[] { ExchangeCalendarLoaderPluginConstants.ApiRequiredScopes }, accounts.FirstOrDefault()).ExecuteAsync();
+
+                    _globalCredentials.SetGlobalCredentials(authResult, _serializedTokenCache, LogPrefix);
+                }
+            }
+            catch (Exception exception)
+            {
+                // Only a UI-required failure falls back to interactive sign-in; every other error
+                // is logged and swallowed, leaving credentials unchanged.
+                if (exception is MsalUiRequiredException)
+                {
+                    await AuthenticateAsync().ConfigureAwait(false);
+                }
+                else
+                {
+                    LogHelper.LogException(exception);
+                }
+            }
+        }
+
+        private void SetAfterAccessNotificationAsync(TokenCacheNotificationArgs notification)
+        {
+            if (_serializedTokenCache != null)
+            {
+                try
+                {
+                    // Tries the MsalV3 format first, then falls back to the older format when that
+                    // fails.
+                    notification.TokenCache.DeserializeMsalV3(_serializedTokenCache, false);
+                }
+                catch (Exception e)
+                {
+                    LogHelper.LogException(e);
+                    try
+                    {
+                        notification.TokenCache.Deserialize(_serializedTokenCache);
+                    }
+                    catch (Exception exception)
+                    {
+                        LogHelper.LogException(exception);
+                    }
+                }
+            }
+        }
+
+        private void SetBeforeAccessNotificationAsync(TokenCacheNotificationArgs notification)
+        {
+            // Re-serializes only when MSAL reports a change, so an unchanged cache keeps the bytes
+            // already held.
+            if (notification.HasStateChanged)
+            {
+                _serializedTokenCache = notification.TokenCache.SerializeMsalV3();
+            }
+        }
+    }
+}

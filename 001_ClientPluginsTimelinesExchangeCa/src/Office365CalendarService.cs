@@ -1,0 +1,97 @@
+using System;
+using System.Linq;
+using System.Net.Http.Headers;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Oblatix.ManicTime.Client.Timelines.Messaging;
+using Oblatix.ManicTime.Plugins.Timelines;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace ClientPlugins.Timelines.ExchangeCalendar
+{
+    /// <summary>
+    /// Reads calendar events for the signed-in account, renewing the shared token first so every
+    /// request carries a bearer value that is not about to lapse.
+    /// </summary>
+    public class Office365CalendarService
+    {
+        private readonly Office365Authentication authentication;
+        private readonly Office365Credentials globCredentials;
+        private readonly TimelinesMessageClient timelinesMessageClient;
+
+        public Office365CalendarService(Office365Credentials globCredentials, Office365Authentication authentication, TimelinesMessageClient timelinesMessageClient)
+        {
+            this.globCredentials = globCredentials;
+            this.authentication = authentication;
+            this.timelinesMessageClient = timelinesMessageClient;
+        }
+
+        public async Task<Office365CalendarItem[]> GetCalendarItems(DateTime from, DateTime to, ExchangeCalendarTimeline timeline = null)
+        {
+            await EnsureAuthenticated(timeline).ConfigureAwait(continueOnCapturedContext: false);
+
+            AuthenticationHeaderValue authorization = new AuthenticationHeaderValue("Bearer", globCredentials.ApiTokenValue);
+            // The "s" format writes the dates as sortable ISO 8601 without an offset, e.g.
+            // 2024-03-01T09:00:00.
+            string calendarEventUrl = String.Format("https://outlook.office.com/api/v1.0/me/calendarview?startdatetime={0:s}&enddatetime={1:s}", from, to);
+            string text;
+            using (HttpClient client = new HttpClient())
+            {
+                client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                client.DefaultRequestHeaders.Add("X-Header-Name", "header-value");
+                client.DefaultRequestHeaders.Authorization = authorization;
+                // --execute a GET (read) to the event object
+
+                var httpResponseMessage = await client.GetAsync(calendarEventUrl).ConfigureAwait(continueOnCapturedContext: false);
+                // The body is read before the status check so a failing response's text can go
+                // into the exception message.
+                text = await httpResponseMessage.Content.ReadAsStringAsync().ConfigureAwait(continueOnCapturedContext: false);
+                if (!httpResponseMessage.IsSuccessStatusCode)
+                    throw new Exception($"Error with response. Code: {httpResponseMessage.StatusCode}. Reason: {text}");
+            }
+
+            // The event list sits under the response's "value" property.
+            var parsed = JsonConvert.DeserializeObject<Office365CalendarItem[]>(JObject.Parse(text)["value"].ToString(), new JsonSerializerSettings());
+            return parsed;
+        }
+
+        private async Task EnsureAuthenticated(ExchangeCalendarTimeline timeline)
+        {
+            TimeSpan tokenExpirationMargin = TimeSpan.FromMinutes(5);
+            // Renews five minutes early so a token cannot expire between this check and the
+            // request; a token due within that margin is treated as expired.
+            if (globCredentials.TokenExpires < DateTime.Now.Add(tokenExpirationMargin))
+            {
+                // refresh auth token
+                if (globCredentials.RefreshTokenValue != null)
+                {
+                    await authentication.GetAccessTokenFromRefreshToken().ConfigureAwait(continueOnCapturedContext: false);
+                }
+                else
+                {
+                    // With no refresh token stored, the only way to get a new token is an
+                    // interactive device login.
+                    await authentication.GetAccessTokenFromDeviceLogin().ConfigureAwait(continueOnCapturedContext: false);
+                }
+
+                if (timeline != null)
+                    UpdateTimeline(timeline);
+            }
+        }
+
+        private void UpdateTimeline(ExchangeCalendarTimeline timeline)
+        {
+            timeline.ApiTokenValue = globCredentials.ApiTokenValue;
+            timeline.TokenExpires = globCredentials.TokenExpires.ToString();
+            // Each element of the refresh token is widened to int before storing it on the
+            // timeline.
+            timeline.RefreshTokenValue = globCredentials.RefreshTokenValue.Select(b => (int)b).ToArray();
+            timeline.UserMail = globCredentials.UserMail;
+            // Blocks on the send so the timeline's Version can be taken from the saved copy; later
+            // saves would carry the old version without it.
+            Timeline savedTimeline = timelinesMessageClient.SendEvent(timeline, new ExchangeCalendarEvent()).Result;
+            timeline.Version = savedTimeline.Version;
+        }
+    }
+}

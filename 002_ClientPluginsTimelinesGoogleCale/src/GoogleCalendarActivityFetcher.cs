@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Oblatix.ManicTime.Client.Plugins;
+using Oblatix.ManicTime.Plugins;
+using Oblatix.ManicTime.Plugins.Activities;
+using Oblatix.ManicTime.Plugins.Groups;
+using Oblatix.ManicTime.Plugins.Timelines;
+using Oblatix.ManicTime.Shared.AppSettings;
+
+namespace ClientPlugins.Timelines.GoogleCalendar
+{
+    /// <summary>
+    /// Supplies calendar events as activities for searches over a range of day numbers.
+    /// </summary>
+    public class GoogleCalendarActivityFetcher : IActivityFetcher
+    {
+        private readonly ITimelineEntityFactory timelineEntityFactory;
+        private readonly GoogleCalendarImporter googleCalendarImporter;
+        private readonly GlobalAppSettings globalAppSettings;
+
+
+
+
+        public GoogleCalendarActivityFetcher(
+            ITimelineEntityFactory timelineEntityFactory,
+            GoogleCalendarImporter googleCalendarImporter,
+            GlobalAppSettings globalAppSettings)
+        {
+            this.timelineEntityFactory = timelineEntityFactory;
+            this.googleCalendarImporter = googleCalendarImporter;
+            this.globalAppSettings = globalAppSettings;
+        }
+
+
+
+
+        public IEnumerable<Activity> Enumerate(
+            Timeline timeline,
+            int startDate,
+            int endDate,
+            string query,
+            bool matchAdditionalData)
+        {
+            // Each day starts at the configured day-start time, not at midnight, so the fetch
+            // windows line up with the timeline's days.
+            TimeSpan dayStartOffset = this.globalAppSettings.GetDayStart(null, false).TimeOfDay;
+
+            // Days are walked from endDate down to startDate, and each day's events are sorted
+            // newest first, so a search sees the most recent activities first. If startDate is
+            // greater than endDate, nothing is returned.
+            for (int day = endDate; day >= startDate; day--)
+            {
+                // The iterator is lazy, so the calendar is queried one day at a time, and only
+                // when the caller reaches that day. A caller that stops early skips the remaining
+                // requests.
+                foreach (var activity in this.googleCalendarImporter.Import(
+                             timelineId: ((GoogleCalendarTimeline)timeline).Id,
+                             createGroup: () => this.timelineEntityFactory.Create<Group>(timeline),
+                             createActivity: () => this.timelineEntityFactory.Create<Activity>(timeline),
+                             calendarId: ((GoogleCalendarTimeline)timeline).CalendarId,
+                             startDate: DateTimeHelper.DayOffsetToDateTime(day, dayStartOffset),
+                             endDate: DateTimeHelper.DayOffsetToDateTime(day + 1, dayStartOffset))
+                             .OrderByDescending(x => x.LocalStart))
+                {
+                    yield return activity;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,83 @@
+using Oblatix.ManicTime.Client.ActivityTimelines;
+using Oblatix.ManicTime.Common;
+using Oblatix.ManicTime.Plugins;
+using Oblatix.ManicTime.Plugins.Activities;
+using Oblatix.ManicTime.Plugins.Timelines;
+using Oblatix.ManicTime.Shared.Ioc;
+using Oblatix.ManicTime.Shared.ObjectBuilding;
+using Oblatix.ManicTime.Shared.Plugins;
+using Oblatix.ManicTime.Shared.Plugins.ServiceProviders.Manager;
+using Oblatix.ManicTime.Client;
+
+namespace ClientPlugins.Timelines.OutlookCalendar
+{
+    /// <summary>
+    /// Registers the timeline type, its entity and timeline factories, the data fetcher, the day
+    /// loader and the source page with its wizard, all keyed by TimelineTypeName.
+    /// </summary>
+    [Plugin]
+    public class OutlookCalendarLoaderPlugin
+    {
+        private readonly ITranslator _translator;
+
+        private const string TimelineTranslationSet = "ManicTime.Plugin.OutlookCalendar.Name";
+
+        /// <summary>
+        /// Source and timeline type names share one value, and every registration below is keyed by
+        /// TimelineTypeName.
+        /// </summary>
+        public const string SourceTypeName = "ManicTime/OutlookCalendar";
+        public const string TimelineTypeName = "ManicTime/OutlookCalendar";
+
+        public OutlookCalendarLoaderPlugin(
+
+            IServiceLocator serviceLocator,
+            ITranslator translator,
+            ITimelineTypeRegistry timelineTypeRegistry,
+            ISourceTypeRegistry sourceTypeRegistry,
+            IObjectBuilder objectBuilder,
+            PluginContext pluginContext)
+        {
+            _translator = translator;
+
+            // The display name is a lambda, so it is translated when asked for, not once at
+            // startup.
+            var timelineType = new TimelineType(pluginContext.PluginId, TimelineTypeName,
+                () => _translator.Translate(TimelineTranslationSet, "TimelineTypeName"));
+
+            timelineTypeRegistry.RegisterTimelineType(timelineType);
+
+            // The factory runs per timeline, so each instance gets its own OutlookCalendarTimeline
+            // wired to the one shared timelineType.
+            timelineTypeRegistry.RegisterTimelineFactory<OutlookCalendarTimeline>(TimelineTypeName, () =>
+            {
+                var timeline = new OutlookCalendarTimeline(
+                    timelineType,
+                    TimelineTypeName,
+                    "OutlookCalendarTimeline",
+                    timeline1 => $"{timelineType.GetDisplayName(timeline1)}");
+                return timeline;
+            });
+
+            timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>(TimelineTypeName, () => new SingleGroupActivity());
+
+            // Fetcher and day loader are built once here and shared by every timeline of this
+            // type.
+            sourceTypeRegistry.RegisterDataSource(TimelineTypeName, objectBuilder.Build<OutlookCalendarActivityFetcher>());
+
+            var outlookCalendarViewLoader = objectBuilder.Build<OutlookCalendarDayViewLoader>();
+
+            sourceTypeRegistry.RegisterDayItemLoader(TimelineTypeName, outlookCalendarViewLoader);
+
+            var sourceType = new SourceType(TimelineTypeName,
+                () => _translator.Translate("ManicTime.Plugin.OutlookCalendar.Name", "Name"),
+                SettingsLevel.Source);
+
+            var webHelpPageModel = SettingsHelper.CreateWebHelpPageModel(sourceType, WebTopics.HelpAddOutlookTimeline);
+
+            // The wizard is passed as a method group, so a new view model is resolved each time
+            // the wizard opens.
+            sourceTypeRegistry.RegisterSourcePage(TimelineTypeName, new SourcePage(sourceType, () => _translator.Translate("ManicTime.Plugin.OutlookCalendar.Name", "Name.Instance"), webHelpPageModel).WithWizard(serviceLocator.GetInstance<ClientPlugins.Timelines.OutlookCalendar.Wizard.AddOutlookCalendarSourceTimelineViewModel>));
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using Oblatix.ManicTime.Client.Main.Views;
+
+namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
+{
+    public partial class AddOutlookCalendarSourceTimelineView : Oblatix.ManicTime.Client.Main.Views.ViewControl
+    {
+        /// <summary>
+        /// InitializeComponent must run first so the XAML-defined controls exist before any use.
+        /// </summary>
+        public AddOutlookCalendarSourceTimelineView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,237 @@
+using Oblatix.CyveTor.Client.Views;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using Oblatix.CyveTor.Common;
+using Oblatix.CyveTor.Common.Core;
+using Oblatix.CyveTor.Plugins;
+using Oblatix.CyveTor.Plugins.Activities;
+using Oblatix.CyveTor.Plugins.Groups;
+using Oblatix.CyveTor.Plugins.Timelines;
+using Oblatix.CyveTor.Shared;
+using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.Helpers;
+using ClientPlugins.Timelines.OutlookCalendar;
+
+namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
+{
+	public class AddOutlookCalendarSourceTimelineViewModel : WizardModel<TimelineEditorWizardState>
+	{
+		private readonly ITimelineFactory timelineFactory;
+		private readonly ITimelineEntityFactory timelineEntityFactory;
+		private readonly GlobalAppSettings _globalAppSettings;
+
+		private string _updateInterval;
+		private string _title;
+		private List<OutlookCalendarModelItem> _outlookCalendars;
+		private bool _connectionStatusVisible;
+		private Exception _error;
+		private bool _useCategories;
+
+		public string UpdateInterval
+		{
+			get => _updateInterval;
+			set
+			{
+				if (_updateInterval == value) return;
+				_updateInterval = value;
+				OnPropertyChanged(nameof(UpdateInterval));
+			}
+		}
+		public string Title
+		{
+			get => _title;
+			set
+			{
+				if (_title == value) return;
+				_title = value;
+				OnPropertyChanged(nameof(Title));
+			}
+		}
+		public List<OutlookCalendarModelItem> OutlookCalendars
+		{
+			get => _outlookCalendars;
+			set
+			{
+				if (_outlookCalendars == value) return;
+				_outlookCalendars = value;
+				OnPropertyChanged(nameof(OutlookCalendars));
+			}
+		}
+		public bool ConnectionStatusVisible
+		{
+			get => _connectionStatusVisible;
+			set
+			{
+				if (_connectionStatusVisible == value) return;
+				_connectionStatusVisible = value;
+				OnPropertyChanged(nameof(ConnectionStatusVisible));
+			}
+		}
+		public Exception Error
+		{
+			get => _error;
+			set
+			{
+				if (_error == value) return;
+				_error = value;
+				OnPropertyChanged(nameof(Error));
+			}
+		}
+		public bool MultipleCalendars => OutlookCalendars != null ? OutlookCalendars.Count > 1 : false;
+
+		public bool UseCategories
+		{
+			get => _useCategories;
+			set
+			{
+				if (_useCategories == value) return;
+				_useCategories = value;
+				OnPropertyChanged(nameof(UseCategories));
+			}
+		}
+
+		public AddOutlookCalendarSourceTimelineViewModel(ITimelineFactory timelineFactory, ITimelineEntityFactory timelineEntityFactory, GlobalAppSettings globalAppSettings)
+		{
+			this.timelineFactory = timelineFactory;
+			this.timelineEntityFactory = timelineEntityFactory;
+			_globalAppSettings = globalAppSettings;
+
+			DisplayName = Texts.OutlookCalendarTimeline;
+			Title = Texts.OutlookCalendarTimeline;
+			UpdateInterval = string.Empty;
+			ClickableHelpLink = WebTopics.HelpAddOutlookTimeline;
+			UseCategories = true;
+		}
+
+		public override void OnViewLoaded(bool isReloaded)
+		{
+			base.OnViewLoaded(isReloaded);
+
+			List<OutlookCalendarModelItem> outlookCalendars = OutlookCalendarCache.Refresh().Select(c =>
+			{
+				OutlookCalendarModelItem item = new OutlookCalendarModelItem();
+				item.Folder = c;
+				return item;
+			}).ToList();
+			OutlookCalendars = outlookCalendars;
+
+			if (OutlookCalendars.Count() == 1)
+			{
+				OutlookCalendars[0].IsOverridden = true;
+			}
+
+			if (WizardState.Timeline != null)
+			{
+				OutlookCalendars.Where(a => ((OutlookCalendarTimeline)WizardState.Timeline).Calendars.Any(c => c.Url == a.Folder.Url)).Each(a => a.IsOverridden = true);
+
+				Title = string.IsNullOrWhiteSpace(WizardState.Timeline.EntityName) ? Texts.DefaultTimelineName : WizardState.Timeline.EntityName;
+				UpdateInterval = WizardState.Timeline.UpdateInterval.TotalMinutes.ToString();
+				UseCategories = ((OutlookCalendarTimeline)WizardState.Timeline).FilterByCategory;
+			}
+
+			OnPropertyChanged(nameof(MultipleCalendars));
+		}
+
+		public override Task<bool> CanMoveToNextPage()
+		{
+			return Task.Run(() =>
+			{
+				int GetColor(string data)
+				{
+					if (WizardState.Timeline != null)
+					{
+						OutlookCalendar calendar = ((OutlookCalendarTimeline)WizardState.Timeline).Calendars.SingleOrDefault(c => c.Url == data);
+						if (calendar != null)
+						{
+							return calendar.Color;
+						}
+					}
+
+					return ByteUtility.GetInt(byte.MaxValue, 0, 0);
+				}
+				bool CheckCalendar()
+				{
+					try
+					{
+						List<OutlookCalendar> calendars = OutlookCalendars.Where(a => a.IsOverridden).Select(a => new OutlookCalendar
+						{
+							Name = a.Folder.Name,
+							Url = a.Folder.Url,
+							Color = GetColor(a.Folder.Url)
+						}).ToList();
+
+						if (calendars.Count() == 0)
+						{
+							return false;
+						}
+
+						OutlookCalendarTimeline timeline;
+						if (WizardState.Timeline == null)
+						{
+							timeline = (OutlookCalendarTimeline)timelineFactory.Create(Title, Title);
+							timeline.TypeName = Title;
+						}
+						else
+						{
+							timeline = (OutlookCalendarTimeline)WizardState.Timeline;
+						}
+
+						timeline.EntityName = string.IsNullOrWhiteSpace(Title) ? Texts.DefaultTimelineName : Title;
+						timeline.UpdateInterval = TimeSpan.FromMinutes(string.IsNullOrWhiteSpace(UpdateInterval) ? 30 : int.Parse(UpdateInterval));
+						timeline.Calendars = calendars;
+						timeline.FilterByCategory = UseCategories;
+						timeline.Description = "";
+						OutlookCalendarReader.ReadActivities(calendars, UseCategories,
+							() => timelineEntityFactory.Create<Group>((Timeline)timeline),
+							() => timelineEntityFactory.Create<Activity>((Timeline)timeline),
+							Clock.Now().DateTime,
+							Clock.Now().AddDays(1).DateTime,
+							_globalAppSettings.GetOutlookSettings(null, false).ToReaderSettings());
+
+						if (WizardState.Timeline == null)
+						{
+							WizardState.TimelinesToAdd.Add(timeline);
+						}
+						else
+						{
+							WizardState.TimelinesToUpdate.Add(timeline);
+						}
+
+						return true;
+					}
+					catch (Exception exception)
+					{
+						Error = exception;
+					}
+
+					return false;
+				}
+				return Application.Current.Dispatcher.Invoke(() =>
+				{
+					if (string.IsNullOrWhiteSpace(UpdateInterval) || !int.TryParse(UpdateInterval, out int _))
+					{
+						UpdateInterval = "30";
+					}
+
+					if (CheckCalendar())
+					{
+						return true;
+					}
+
+					ConnectionStatusVisible = true;
+					return false;
+				});
+			});
+		}
+
+		public override WizardModel<TimelineEditorWizardState> GetNextPage()
+		{
+			return null;
+		}
+
+		public override bool IsLastPage => true;
+	}
+}
