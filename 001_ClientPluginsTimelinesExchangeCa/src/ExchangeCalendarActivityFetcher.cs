@@ -7,8 +7,6 @@ using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Timelines;
-using Finkit.ManicTime.Plugins.UserAssignedActivities;
-using Finkit.ManicTime.Plugins.UserAssignedActivityTemplates;
 using Finkit.ManicTime.Shared.AppSettings;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar

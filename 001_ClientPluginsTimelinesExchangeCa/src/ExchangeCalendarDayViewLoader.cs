@@ -4,16 +4,13 @@ using System.Linq;
 using System.Threading.Tasks;
 using ClientPlugins.Timelines.ExchangeCalendar;
 using Finkit.ManicTime.Client.Plugins;
-using Finkit.ManicTime.Client.Views.AppBar;
 using Finkit.ManicTime.Client.Views.DayView;
-using Finkit.ManicTime.Common.Repositories.UserAssignedActivities;
 using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Folders;
 using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Timelines;
-using Finkit.ManicTime.Plugins.UserAssignedActivities;
 using Finkit.ManicTime.Shared.AppSettings;
 
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Oblatix.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Plugins.Timelines;
 
 namespace ClientPlugins.Timelines.OutlookCalendar
 {

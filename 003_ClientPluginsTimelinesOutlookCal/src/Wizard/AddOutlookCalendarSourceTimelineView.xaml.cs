@@ -1,8 +1,8 @@
-using Oblatix.ManicTime.Client.Main.Views;
+using Finkit.ManicTime.Client.Main.Views;
 
 namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 {
-    public partial class AddOutlookCalendarSourceTimelineView : Oblatix.ManicTime.Client.Main.Views.ViewControl
+    public partial class AddOutlookCalendarSourceTimelineView : Finkit.ManicTime.Client.Main.Views.ViewControl
     {
         /// <summary>
         /// InitializeComponent must run first so the XAML-defined controls exist before any use.
