@@ -41,38 +41,38 @@ public class GoogleCalendarLoaderPlugin {
         // itself.
         TimelineType timelineType = new TimelineType(
                 pluginContext.Spec,
-                Strings.Lookup(9754),
-                () => translator.Translate(Strings.Lookup(9783)))
+                ResourceStrings.GetString(9754),
+                () => translator.Translate(ResourceStrings.GetString(9783)))
             .WithReadOnly(true);
         timelineTypeRegistry.RegisterTimelineType(timelineType);
         // Every registration below uses the same lookup key as the timeline type; a mismatch would
         // leave the factory, loader or wizard unlinked from the type.
         timelineTypeRegistry.RegisterTimelineFactory<GoogleCalendarTimeline>(
-            Strings.Lookup(9754),
+            ResourceStrings.GetString(9754),
             () => new GoogleCalendarTimeline(
                 timelineType,
-                Strings.Lookup(9948),
-                Strings.Lookup(9847),
+                ResourceStrings.GetString(9948),
+                ResourceStrings.GetString(9847),
                 timeline => timeline.Source.Owner.DisplayName));
         timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>(
-            Strings.Lookup(9754),
+            ResourceStrings.GetString(9754),
             () => new SingleGroupActivity(null));
 
-        sourceTypeRegistry.RegisterDayViewLoader(Strings.Lookup(9754), dayViewLoader);
+        sourceTypeRegistry.RegisterDayViewLoader(ResourceStrings.GetString(9754), dayViewLoader);
         // Passes a factory method, so each wizard opening asks the locator for a view model
         // instead of reusing one.
         sourceTypeRegistry.RegisterTimelineEditorWizard(
-            Strings.Lookup(9754),
+            ResourceStrings.GetString(9754),
             serviceLocator.GetInstance<AddGoogleCalendarTimelineViewModel>);
         sourceTypeRegistry.RegisterSourceType(
-            new SourceType(Strings.Lookup(9754), () => translator.Translate(Strings.Lookup(10127)), 12)
+            new SourceType(ResourceStrings.GetString(9754), () => translator.Translate(ResourceStrings.GetString(10127)), 12)
                 .WithHelpTopic(WebTopics.HelpAddGoogleTimeline)
-                .WithIcon(Strings.Lookup(9839))
-                .WithDescription(() => translator.Translate(Strings.Lookup(10038))));
+                .WithIcon(ResourceStrings.GetString(9839))
+                .WithDescription(() => translator.Translate(ResourceStrings.GetString(10038))));
         // Built through the object builder so its constructor dependencies, including the
         // registered importer, get injected.
         sourceTypeRegistry.RegisterActivityFetcher(
-            Strings.Lookup(9754),
+            ResourceStrings.GetString(9754),
             objectBuilder.Build<GoogleCalendarActivityFetcher>());
     }
 }

@@ -28,7 +28,7 @@ internal class EmbeddedData
 
     public static Array Deserialize(byte[] data)
     {
-        using Stream stream = am.pf(new MemoryStream(data));
+        using Stream stream = ResourceStreamDecoder.Decode(new MemoryStream(data));
         return ArrayStore.ReadObject(stream);
     }
 
@@ -66,7 +66,7 @@ internal class EmbeddedData
 
         private ArrayStore()
         {
-            Stream stream = am.pf(Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName()));
+            Stream stream = ResourceStreamDecoder.Decode(Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName()));
             Load(stream);
         }
 

@@ -27,7 +27,7 @@ internal class ArrayResources
 
 		private ArrayStore()
 		{
-			Stream stream = x.eo(Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceNameProvider()));
+			Stream stream = ResourceStreamDecoder.Decode(Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceNameProvider()));
 			ReadValues(stream);
 		}
 
@@ -177,7 +177,7 @@ internal class ArrayResources
 
 	public static Array Deserialize(byte[] data)
 	{
-		Stream stream = x.eo(new MemoryStream(data));
+		Stream stream = ResourceStreamDecoder.Decode(new MemoryStream(data));
 		try
 		{
 			return ArrayStore.ReadArray(stream);

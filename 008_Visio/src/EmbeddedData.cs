@@ -30,7 +30,7 @@ internal class EmbeddedData
 
    public static Array Deserialize(byte[] data)
    {
-      using (var stream = ManifestStreamReader.eo(new MemoryStream(data)))
+      using (var stream = ResourceStreamDecoder.Decode(new MemoryStream(data)))
       {
          return ArrayStore.ReadArray(stream);
       }
@@ -69,7 +69,7 @@ internal class EmbeddedData
 
       private ArrayStore()
       {
-         Stream stream = ManifestStreamReader.eo(Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceNameProvider()));
+         Stream stream = ResourceStreamDecoder.Decode(Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceNameProvider()));
          this.Load(stream);
       }
 

@@ -239,7 +239,7 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
 			googleCalendarTimeline = (GoogleCalendarTimeline)base.Model.Timeline;
 		}
 		googleCalendarTimeline.TimelineName = string.IsNullOrEmpty(this.Title) ? Resources.ResourceManager.GetString("AddGoogleTimelineDefaultName") : this.Title;
-		googleCalendarTimeline.UpdateInterval = TimeSpan.FromMinutes(DataArrays.GetDouble(0));
+		googleCalendarTimeline.UpdateInterval = TimeSpan.FromMinutes(ArrayResources.GetDouble(0));
 		GoogleCalendarListItem[] array = (from e in this.CalendarList
 			where e.IsSelected
 			select e).ToArray<GoogleCalendarListItem>();
