@@ -38,18 +38,18 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 OutlookCalendarTimeline outlookCalendarTimeline = (OutlookCalendarTimeline)timeline;
                 // Each day is loaded from local midnight of that day to local midnight of the
                 // next, so day 5 spans day 5 up to the start of day 6.
-                Activity[] activities = OutlookCalendarLoaderPlugin.GetActivities(
-                    outlookCalendarTimeline.SelectedCalendars,
-                    outlookCalendarTimeline.EnableUserSpecifiedRange,
+                Activity[] activities = OutlookCalendarReader.ReadActivities(
+                    outlookCalendarTimeline.OutlookCalendars,
+                    outlookCalendarTimeline.UseCategories,
                     () => _timelineEntityFactory.Create<Group>(outlookCalendarTimeline),
                     () => _timelineEntityFactory.Create<Activity>(outlookCalendarTimeline),
-                    DateTimeUtilities.ToLocalTimeFromManicTimeUtc(day, pollInterval),
-                    DateTimeUtilities.ToLocalTimeFromManicTimeUtc(day + 1, pollInterval),
-                    pollInterval);
+                    DateTimeHelper.DayOffsetToDateTime(day, pollInterval),
+                    DateTimeHelper.DayOffsetToDateTime(day + 1, pollInterval),
+                    _globalAppSettings.GetOutlookSettings(null, false).ToReaderSettings());
 
                 // Sorting happens per day only, so ordering across days comes from the descending
                 // loop.
-                foreach (Activity outlookCalendarActivity in activities.OrderByDescending(a => a.GetEndTime()))
+                foreach (Activity outlookCalendarActivity in activities.OrderByDescending(a => a.EndTime))
                 {
                     yield return outlookCalendarActivity;
                 }

@@ -45,7 +45,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
                             onLoadComplete(new Dictionary<Timeline, DayViewLoadResult>
                             {
-                                { timeline, new DayViewLoadResult(OutlookCalendarLoaderPlugin.GetActivities(outlookCalendarTimeline.SelectedCalendars, outlookCalendarTimeline.EnableUserSpecifiedRange, () => _timelineEntityFactory.Create<Group>(outlookCalendarTimeline), () => _timelineEntityFactory.Create<Activity>(outlookCalendarTimeline), fromLocalTime, toLocalTime, DateTimeUtilities.ToTimeSpanFromHours(_globalAppSettings.LocalDataSourcesPollInterval)), new Folder[0], null) }
+                                { timeline, new DayViewLoadResult(OutlookCalendarReader.ReadActivities(outlookCalendarTimeline.OutlookCalendars, outlookCalendarTimeline.UseCategories, () => _timelineEntityFactory.Create<Group>(outlookCalendarTimeline), () => _timelineEntityFactory.Create<Activity>(outlookCalendarTimeline), fromLocalTime, toLocalTime, _globalAppSettings.GetOutlookSettings(null, false).ToReaderSettings()), new Folder[0], null) }
                             }, null);
                         }
                         catch (Exception timelineException)

@@ -42,7 +42,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
             // The display name is a lambda, so it is translated when asked for, not once at
             // startup.
-            var timelineType = new TimelineType(pluginContext.PluginId, TimelineTypeName,
+            var timelineType = new TimelineType(pluginContext.Spec, TimelineTypeName,
                 () => _translator.Translate(TimelineTranslationSet, "TimelineTypeName"));
 
             timelineTypeRegistry.RegisterTimelineType(timelineType);
@@ -63,21 +63,22 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
             // Fetcher and day loader are built once here and shared by every timeline of this
             // type.
-            sourceTypeRegistry.RegisterDataSource(TimelineTypeName, objectBuilder.Build<OutlookCalendarActivityFetcher>());
+            sourceTypeRegistry.RegisterActivityFetcher(TimelineTypeName, objectBuilder.Build<OutlookCalendarActivityFetcher>());
 
             var outlookCalendarViewLoader = objectBuilder.Build<OutlookCalendarDayViewLoader>();
 
-            sourceTypeRegistry.RegisterDayItemLoader(TimelineTypeName, outlookCalendarViewLoader);
+            sourceTypeRegistry.RegisterDayViewLoader(TimelineTypeName, outlookCalendarViewLoader);
 
             var sourceType = new SourceType(TimelineTypeName,
                 () => _translator.Translate("ManicTime.Plugin.OutlookCalendar.Name", "Name"),
-                SettingsLevel.Source);
+                14).WithHelpTopic(WebTopics.HelpAddOutlookTimeline)
+                .WithDescription(() => _translator.Translate("ManicTime.Plugin.OutlookCalendar.Name", "Name.Instance"));
 
-            var webHelpPageModel = SettingsHelper.CreateWebHelpPageModel(sourceType, WebTopics.HelpAddOutlookTimeline);
+            sourceTypeRegistry.RegisterSourceType(sourceType);
 
             // The wizard is passed as a method group, so a new view model is resolved each time
             // the wizard opens.
-            sourceTypeRegistry.RegisterSourcePage(TimelineTypeName, new SourcePage(sourceType, () => _translator.Translate("ManicTime.Plugin.OutlookCalendar.Name", "Name.Instance"), webHelpPageModel).WithWizard(serviceLocator.GetInstance<ClientPlugins.Timelines.OutlookCalendar.Wizard.AddOutlookCalendarSourceTimelineViewModel>));
+            sourceTypeRegistry.RegisterTimelineEditorWizard(TimelineTypeName, serviceLocator.GetInstance<ClientPlugins.Timelines.OutlookCalendar.Wizard.AddOutlookCalendarSourceTimelineViewModel>);
         }
     }
 }

@@ -102,7 +102,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 			DisplayName = Texts.OutlookCalendarTimeline;
 			Title = Texts.OutlookCalendarTimeline;
 			UpdateInterval = string.Empty;
-			ClickableHelpLink = WebTopics.HelpAddOutlookTimeline;
+			HelpTopic = WebTopics.HelpAddOutlookTimeline;
 			UseCategories = true;
 		}
 
@@ -113,23 +113,23 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 			List<OutlookCalendarModelItem> outlookCalendars = OutlookCalendarCache.Refresh().Select(c =>
 			{
 				OutlookCalendarModelItem item = new OutlookCalendarModelItem();
-				item.Folder = c;
+				item.OutlookCalendarFolder = c;
 				return item;
 			}).ToList();
 			OutlookCalendars = outlookCalendars;
 
 			if (OutlookCalendars.Count() == 1)
 			{
-				OutlookCalendars[0].IsOverridden = true;
+				OutlookCalendars[0].IsChecked = true;
 			}
 
 			if (WizardState.Timeline != null)
 			{
-				OutlookCalendars.Where(a => ((OutlookCalendarTimeline)WizardState.Timeline).Calendars.Any(c => c.Url == a.Folder.Url)).Each(a => a.IsOverridden = true);
+				OutlookCalendars.Where(a => ((OutlookCalendarTimeline)WizardState.Timeline).OutlookCalendars.Any(c => c.OutlookCalendarId == a.OutlookCalendarFolder.Id)).Each(a => a.IsChecked = true);
 
-				Title = string.IsNullOrWhiteSpace(WizardState.Timeline.EntityName) ? Texts.DefaultTimelineName : WizardState.Timeline.EntityName;
+				Title = string.IsNullOrWhiteSpace(WizardState.Timeline.TimelineName) ? Texts.DefaultTimelineName : WizardState.Timeline.TimelineName;
 				UpdateInterval = WizardState.Timeline.UpdateInterval.TotalMinutes.ToString();
-				UseCategories = ((OutlookCalendarTimeline)WizardState.Timeline).FilterByCategory;
+				UseCategories = ((OutlookCalendarTimeline)WizardState.Timeline).UseCategories;
 			}
 
 			OnPropertyChanged(nameof(MultipleCalendars));
@@ -143,7 +143,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 				{
 					if (WizardState.Timeline != null)
 					{
-						OutlookCalendar calendar = ((OutlookCalendarTimeline)WizardState.Timeline).Calendars.SingleOrDefault(c => c.Url == data);
+						OutlookCalendar calendar = ((OutlookCalendarTimeline)WizardState.Timeline).OutlookCalendars.SingleOrDefault(c => c.OutlookCalendarId == data);
 						if (calendar != null)
 						{
 							return calendar.Color;
@@ -156,11 +156,11 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 				{
 					try
 					{
-						List<OutlookCalendar> calendars = OutlookCalendars.Where(a => a.IsOverridden).Select(a => new OutlookCalendar
+						List<OutlookCalendar> calendars = OutlookCalendars.Where(a => a.IsChecked).Select(a => new OutlookCalendar
 						{
-							Name = a.Folder.Name,
-							Url = a.Folder.Url,
-							Color = GetColor(a.Folder.Url)
+							Name = a.OutlookCalendarFolder.Name,
+							OutlookCalendarId = a.OutlookCalendarFolder.Id,
+							Color = GetColor(a.OutlookCalendarFolder.Id)
 						}).ToList();
 
 						if (calendars.Count() == 0)
@@ -171,18 +171,17 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 						OutlookCalendarTimeline timeline;
 						if (WizardState.Timeline == null)
 						{
-							timeline = (OutlookCalendarTimeline)timelineFactory.Create(Title, Title);
-							timeline.TypeName = Title;
+							timeline = (OutlookCalendarTimeline)timelineFactory.Create(OutlookCalendarLoaderPlugin.TimelineTypeName, Title);
 						}
 						else
 						{
 							timeline = (OutlookCalendarTimeline)WizardState.Timeline;
 						}
 
-						timeline.EntityName = string.IsNullOrWhiteSpace(Title) ? Texts.DefaultTimelineName : Title;
+						timeline.TimelineName = string.IsNullOrWhiteSpace(Title) ? Texts.DefaultTimelineName : Title;
 						timeline.UpdateInterval = TimeSpan.FromMinutes(string.IsNullOrWhiteSpace(UpdateInterval) ? 30 : int.Parse(UpdateInterval));
-						timeline.Calendars = calendars;
-						timeline.FilterByCategory = UseCategories;
+						timeline.OutlookCalendars = calendars;
+						timeline.UseCategories = UseCategories;
 						timeline.Description = "";
 						OutlookCalendarReader.ReadActivities(calendars, UseCategories,
 							() => timelineEntityFactory.Create<Group>((Timeline)timeline),
@@ -193,11 +192,11 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 
 						if (WizardState.Timeline == null)
 						{
-							WizardState.TimelinesToAdd.Add(timeline);
+							WizardState.NewTimelines.Add(timeline);
 						}
 						else
 						{
-							WizardState.TimelinesToUpdate.Add(timeline);
+							WizardState.UpdatedTimelines.Add(timeline);
 						}
 
 						return true;
