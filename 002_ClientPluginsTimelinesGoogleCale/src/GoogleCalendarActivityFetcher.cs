@@ -54,14 +54,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 // The iterator is lazy, so the calendar is queried one day at a time, and only
                 // when the caller reaches that day. A caller that stops early skips the remaining
                 // requests.
-                foreach (var activity in this.googleCalendarImporter.Import(
-                             timelineId: ((GoogleCalendarTimeline)timeline).Id,
+                foreach (var activity in this.googleCalendarImporter.GetEvents(
+                             timelineKey: ((GoogleCalendarTimeline)timeline).UserId,
                              createGroup: () => this.timelineEntityFactory.Create<Group>(timeline),
                              createActivity: () => this.timelineEntityFactory.Create<Activity>(timeline),
-                             calendarId: ((GoogleCalendarTimeline)timeline).CalendarId,
-                             startDate: DateTimeHelper.DayOffsetToDateTime(day, dayStartOffset),
-                             endDate: DateTimeHelper.DayOffsetToDateTime(day + 1, dayStartOffset))
-                             .OrderByDescending(x => x.LocalStart))
+                             calendarIds: ((GoogleCalendarTimeline)timeline).CalendarsToShow,
+                             from: DateTimeHelper.DayOffsetToDateTime(day, dayStartOffset),
+                             to: DateTimeHelper.DayOffsetToDateTime(day + 1, dayStartOffset))
+                             .OrderByDescending(x => x.StartTime))
                 {
                     yield return activity;
                 }

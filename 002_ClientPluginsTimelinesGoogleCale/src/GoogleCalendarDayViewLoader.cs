@@ -53,13 +53,13 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                             // No folders and a null timestamp are returned, so every load imports
                             // the whole window again.
                             var result = new DayViewLoadResult(
-                                groups: this.googleCalendarImporter.Import(
-                                    timelineId: ((GoogleCalendarTimeline)timeline).Id,
+                                groups: this.googleCalendarImporter.GetEvents(
+                                    timelineKey: ((GoogleCalendarTimeline)timeline).UserId,
                                     createGroup: () => this.timelineEntityFactory.Create<Group>(timeline),
                                     createActivity: () => this.timelineEntityFactory.Create<Activity>(timeline),
-                                    calendarId: ((GoogleCalendarTimeline)timeline).CalendarId,
-                                    startDate: fromLocalTime,
-                                    endDate: toLocalTime),
+                                    calendarIds: ((GoogleCalendarTimeline)timeline).CalendarsToShow,
+                                    from: fromLocalTime,
+                                    to: toLocalTime),
                                 folders: new Folder[]{ },
                                 timestamp: null);
 

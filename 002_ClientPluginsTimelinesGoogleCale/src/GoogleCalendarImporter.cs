@@ -34,7 +34,7 @@ public class GoogleCalendarImporter {
         DateTime to
     ) =>
         googleCalendarService
-            .Load(timelineKey, from, to, calendarIds)
+            .GetCalendarEvents(timelineKey, from, to, calendarIds)
             .Result
             .SelectMany(a => {
                 Group group = createGroup();
@@ -68,10 +68,10 @@ public class GoogleCalendarImporter {
                         // Timed events are clipped to the range; for example an event from 08:00
                         // to 18:00 viewed over 09:00 to 17:00 becomes 09:00 to 17:00. All-day
                         // events take the range exactly.
-                        activity.StartLocalDateTime = @event.IsAllDay 
+                        activity.StartTime = @event.IsAllDay 
                             ? from
                             : (from > @event.StartTime ? from : @event.StartTime);
-                        activity.EndLocalDateTime = @event.IsAllDay
+                        activity.EndTime = @event.IsAllDay
                             ? to
                             : (to < @event.EndTime ? to : @event.EndTime);
                         if (@event.IsAllDay)

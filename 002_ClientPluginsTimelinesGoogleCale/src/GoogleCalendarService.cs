@@ -113,10 +113,10 @@ public class GoogleCalendarService
             // KeyNotFoundException is thrown.
             var eventGroup = new CalendarGroup
                              {
-                                 Name = calendar.Id,
-                                 Summary = calendar.Summary,
-                                 Color = this.CalendarColors[calendar.ColorId].Background,
-                                 Events = events.Items.Select(CalendarEvent.FromGoogleEvent).ToArray(),
+                                 Id = calendar.Id,
+                                 Title = calendar.Summary,
+                                 Color = System.Drawing.ColorTranslator.FromHtml(this.CalendarColors[calendar.ColorId].Background).ToArgb() & 0xFFFFFF,
+                                 CalendarEvents = events.Items.Select(CalendarEvent.FromGoogleEvent).ToArray(),
                              };
             calendarGroups.Add(eventGroup);
         }

@@ -20,6 +20,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             set => SetPropertyValue("CalendarsToShow", value);
         }
 
+        public string UserId
+        {
+            get => GetPropertyValueOrDefault<string>("UserId");
+            set => SetPropertyValue("UserId", value);
+        }
+
         public GoogleCalendarTimeline(TimelineType timelineType, string typeName, string genericTypeName,
             Func<Timeline, string> getDefaultDisplayName)
             : base(timelineType, typeName, genericTypeName, getDefaultDisplayName)

@@ -124,7 +124,7 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
 		{
 			// An existing timeline counts as connected without a new credential, because its
 			// stored UserId is reused for loading calendars.
-			return (base.Model.Timeline != null || this._credential != null) && this.Error == null;
+			return (base.WizardState.Timeline != null || this._credential != null) && this.Error == null;
 		}
 	}
 
@@ -132,7 +132,7 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
 	{
 		this._timelineFactory = timelineFactory;
 		this._googleCalendarService = googleCalendarService;
-		base.PageTitle = Resources.ResourceManager.GetString("AddGoogleTimelineTitle2");
+		base.DisplayName = Resources.ResourceManager.GetString("AddGoogleTimelineTitle2");
 		this.Title = Resources.ResourceManager.GetString("AddGoogleTimelineTitle2");
 		base.HelpTopic = WebTopics.HelpAddGoogleTimeline;
 		// OnAuthorize is async void, so its own try blocks must catch everything; exceptions would
@@ -143,10 +143,10 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
 	public override async void OnViewLoaded(bool isReloaded)
 	{
 		base.OnViewLoaded(isReloaded);
-		bool isNewTimeline = base.Model.Timeline == null;
+		bool isNewTimeline = base.WizardState.Timeline == null;
 		if (!isNewTimeline)
 		{
-			this.Title = string.IsNullOrEmpty(base.Model.Timeline.TimelineName) ? Resources.ResourceManager.GetString("AddGoogleTimelineDefaultName") : base.Model.Timeline.TimelineName;
+			this.Title = string.IsNullOrEmpty(base.WizardState.Timeline.TimelineName) ? Resources.ResourceManager.GetString("AddGoogleTimelineDefaultName") : base.WizardState.Timeline.TimelineName;
 			try
 			{
 				await this.LoadCalendarsAsync();
@@ -212,7 +212,7 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
 
 	private async Task<bool> ConnectAsync(CancellationToken cancellationToken)
 	{
-		UserCredential credential = await this._googleCalendarService.GetCredentialAsync(this._userId, cancellationToken);
+		UserCredential credential = await this._googleCalendarService.GetCredentialsAsync(this._userId, cancellationToken);
 		this._credential = credential;
 		return this._credential != null;
 	}
@@ -221,7 +221,7 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
 	{
 		this.CalendarListVisible = false;
 		GoogleCalendarTimeline googleCalendarTimeline;
-		if (base.Model.Timeline == null)
+		if (base.WizardState.Timeline == null)
 		{
 			if (this._credential == null)
 			{
@@ -229,14 +229,14 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
 			}
 			// A new timeline needs a credential from a completed authorization; without one the
 			// page refuses to finish.
-			googleCalendarTimeline = (GoogleCalendarTimeline)this._timelineFactory.CreateHiddenTimeline("GoogleCalendarTimelineName", "lelf5");
+			googleCalendarTimeline = (GoogleCalendarTimeline)this._timelineFactory.CreateHiddenTimeline(GoogleCalendarLoaderPlugin.TimelineTypeName, "lelf5");
 			googleCalendarTimeline.UserId = this._userId;
 			googleCalendarTimeline.Description = "";
-			googleCalendarTimeline.TypeName = "GoogleCalendarTimelineName";
+			googleCalendarTimeline.TypeName = GoogleCalendarLoaderPlugin.TimelineTypeName;
 		}
 		else
 		{
-			googleCalendarTimeline = (GoogleCalendarTimeline)base.Model.Timeline;
+			googleCalendarTimeline = (GoogleCalendarTimeline)base.WizardState.Timeline;
 		}
 		googleCalendarTimeline.TimelineName = string.IsNullOrEmpty(this.Title) ? Resources.ResourceManager.GetString("AddGoogleTimelineDefaultName") : this.Title;
 		googleCalendarTimeline.UpdateInterval = TimeSpan.FromMinutes(ArrayResources.GetDouble(0));
@@ -251,16 +251,16 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
 			this.CalendarListVisible = true;
 			return false;
 		}
-		googleCalendarTimeline.CalendarIds = array.Select((GoogleCalendarListItem e) => e.Id).ToArray<string>();
+		googleCalendarTimeline.CalendarsToShow = array.Select((GoogleCalendarListItem e) => e.Id).ToArray<string>();
 		// Checked again because a new timeline goes to NewTimelines and an edited one to
 		// UpdatedTimelines.
-		if (base.Model.Timeline == null)
+		if (base.WizardState.Timeline == null)
 		{
-			base.Model.NewTimelines.Add(googleCalendarTimeline);
+			base.WizardState.NewTimelines.Add(googleCalendarTimeline);
 		}
 		else
 		{
-			base.Model.UpdatedTimelines.Add(googleCalendarTimeline);
+			base.WizardState.UpdatedTimelines.Add(googleCalendarTimeline);
 		}
 		return true;
 	}
@@ -289,21 +289,21 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
 
 	private async Task LoadCalendarsAsync()
 	{
-		GoogleCalendarTimeline googleCalendarTimeline = (GoogleCalendarTimeline)base.Model.Timeline;
+		GoogleCalendarTimeline googleCalendarTimeline = (GoogleCalendarTimeline)base.WizardState.Timeline;
 		if (googleCalendarTimeline == null)
 		{
-			this.CalendarList = await this._googleCalendarService.GetCalendarsAsync(this._userId);
+			this.CalendarList = await this._googleCalendarService.GetCalendarList(this._userId);
 		}
 		else
 		{
-			this.CalendarList = await this._googleCalendarService.GetCalendarsAsync(googleCalendarTimeline.UserId);
-			if (googleCalendarTimeline.CalendarIds != null)
+			this.CalendarList = await this._googleCalendarService.GetCalendarList(googleCalendarTimeline.UserId);
+			if (googleCalendarTimeline.CalendarsToShow != null)
 			{
 				this.CalendarList.Each(delegate(GoogleCalendarListItem e)
 				{
 					// Selection is restored only for calendars still returned by the service;
 					// stored ids that no longer appear are silently dropped from the list.
-					if (googleCalendarTimeline.CalendarIds.Contains(e.Id))
+					if (googleCalendarTimeline.CalendarsToShow.Contains(e.Id))
 					{
 						e.IsSelected = true;
 					}
