@@ -30,7 +30,7 @@ if (command == "plugins")
         var before = host.Registrations().ToHashSet();
         host.Load(part,
             type => Console.WriteLine($"{part}: {type.FullName} loaded"),
-            (type, exception) => Console.WriteLine($"{part}: {type.FullName} failed: {exception.GetType().Name}: {exception.Message}"));
+            (type, exception) => Console.WriteLine($"{part}: {type.FullName} failed: {exception.GetBaseException().GetType().Name}: {exception.GetBaseException().Message}"));
         foreach (var registration in host.Registrations().Where(r => !before.Contains(r)))
             Console.WriteLine($"  {registration}");
     }
