@@ -55,9 +55,9 @@ namespace Plugins.Acrobat
 						path = path.Replace((char)21, (char)25);
 						return new DocumentInfo()
 						{
-							Title = Path.GetFileName(path),
-							Url = path,
-							Path = Resources.File
+							DisplayName = Path.GetFileName(path),
+							FullName = path,
+							DocumentType = Resources.File
 						};
 					}
 				}

@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Runtime.InteropServices;
+using Finkit.ManicTime.Common.Win32.COM;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using ManicTime.Client.Tracker.Win.EventTracking.Publishers.ApplicationTracking.Handlers.DocumentTracking;
 
@@ -15,5 +18,36 @@ namespace Plugins.AutoDeskInventor
         }
 
         private readonly Dictionary<string, DocumentInfo> _documentCache = new Dictionary<string, DocumentInfo>();
+
+        protected override DocumentInfo GetDocumentInfo(ApplicationInfo application)
+        {
+            dynamic inventor = null;
+            try
+            {
+                inventor = GetRunningObjectTable("Inventor.Application");
+                dynamic document = ReflectionDynamicWrapperExtension.Wrap(inventor).ActiveDocument;
+                string fullName = document == null ? null : ReflectionDynamicWrapperExtension.Wrap(document).FullFileName;
+                DocumentInfo documentInfo = string.IsNullOrEmpty(fullName) ? null : new DocumentInfo
+                {
+                    DisplayName = Path.GetFileName(fullName),
+                    FullName = fullName,
+                    DocumentType = "Inventor"
+                };
+                _documentCache[application.ApplicationProcessPath] = documentInfo;
+                return documentInfo;
+            }
+            catch (COMException e) when ((uint)e.HResult == _loRef)
+            {
+                // Inventor is busy: keep the last answer for this process path.
+                return _documentCache.GetValueOrDefault(application.ApplicationProcessPath);
+            }
+            finally
+            {
+                if (inventor != null)
+                {
+                    Marshal.ReleaseComObject(inventor);
+                }
+            }
+        }
     }
 }

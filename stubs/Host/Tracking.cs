@@ -64,7 +64,7 @@ namespace ManicTime.Client.Tracker.Win.EventTracking.Publishers.ApplicationTrack
     }
 
     /// <summary>A tracker that reads the document only for the application it is written for.</summary>
-    public abstract class DocumentRetreiverBase : IDocumentRetreiver
+    public abstract partial class DocumentRetreiverBase : IDocumentRetreiver
     {
         public DocumentInfo GetDocument(ApplicationInfo application) =>
             CheckForProcess(application) ? GetDocumentInfo(application) : null;

@@ -34,6 +34,21 @@ namespace Plugins.Visio
             return application.ApplicationProcessPath.EndsWith("visio.exe", StringComparison.OrdinalIgnoreCase);
         }
 
+        protected override DocumentInfo GetDocumentInfo(ApplicationInfo application)
+        {
+            try
+            {
+                var documentInfo = GetFromRunningObjects();
+                LruApplicationProcessPathToManicTimeDocument[application.ApplicationProcessPath] = documentInfo;
+                return documentInfo;
+            }
+            catch (COMException e) when ((uint)e.HResult == RPC_E_SERVERCALL_RETRYLATER)
+            {
+                // Visio is busy: keep the last answer for this process path.
+                return LruApplicationProcessPathToManicTimeDocument.GetValueOrDefault(application.ApplicationProcessPath);
+            }
+        }
+
         private DocumentInfo? GetFromRunningObjects()
         {
             DocumentInfo? documentInfo;

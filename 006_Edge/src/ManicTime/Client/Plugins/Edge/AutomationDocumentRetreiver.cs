@@ -31,8 +31,8 @@ namespace ManicTime.Client.Plugins.Edge
 			{
 				return new DocumentInfo
 				{
-					DocumentName = uri.ToString(),
-					DocumentPath = uri.Host,
+					DisplayName = uri.ToString(),
+					FullName = uri.Host,
 					DocumentType = ResourceStrings.GetString(17046)
 				};
 			}
