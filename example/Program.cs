@@ -106,6 +106,6 @@ static string Answer(Func<string> ask)
     }
     catch (Exception exception)
     {
-        return $"{exception.GetType().Name}: {exception.Message}";
+        return $"{exception.GetBaseException().GetType().Name}: {exception.GetBaseException().Message}";
     }
 }
