@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using ClientPlugins.Timelines.ExchangeCalendar;
 using Finkit.ManicTime.Client.Plugins;
 using Finkit.ManicTime.Client.Views.DayView;
+using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
@@ -59,9 +60,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                         Func<Activity> activityFactory = () => timelineEntityFactory.Create<Activity>(timeline);
                         Activity activity;
                         
-                        // Zero bounds are passed for both dates, so this request does not depend
-                        // on fromLocalTime or toLocalTime.
-                        var exchangeActivityList = LoadActivitiesForDay(0, 0, timeline);
+                        // The days asked for, as day numbers (whole days since 0001-01-01): from
+                        // the day of fromLocalTime to the day that toLocalTime ends.
+                        var exchangeActivityList = LoadActivitiesForDay((fromLocalTime.Date - DateTime.MinValue).Days, (toLocalTime.AddTicks(-1).Date - DateTime.MinValue).Days, timeline);
 
                         var compare = Comparer<DateTimeOffset>.Default;
                         foreach (var exchangeActivity in exchangeActivityList)

@@ -25,7 +25,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             if (timeline.Properties.TryGetValue("Password", out var password) && timeline.Properties.TryGetValue("Service", out var service))
             {
                 // The stored password is decrypted only here, just before the Exchange call.
-                var calendarItems = ExchangeCalendar.GetTimelineDataForPeriod((string)service, decryptPassword((string)password), from, to);
+                var calendarItems = LegacyApi.ExchangeCalendarService.GetCalendarItems((string)service, decryptPassword((string)password), from, to);
                 return MakeManicTimeActivities(getNewActivity, getNewGroup, calendarItems.ToArray(), from, to, dayStartShift);
             }
 
@@ -54,16 +54,17 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 }
 
                 var activity = getNewActivity();
-                activity.SetName(manicTimeEvents[i].Subject);
-                activity.SetTag(manicTimeEvents[i].Subject);
+                activity.Name = manicTimeEvents[i].Subject;
+                activity.Tag = manicTimeEvents[i].Subject;
                 // Location and attendee lines are appended after the body with no separator, so a
                 // body without a trailing newline runs into "Location:".
-                activity.SetDescription((manicTimeEvents[i].Description ?? "") + (!string.IsNullOrWhiteSpace(manicTimeEvents[i].Location) ? "Location: " + manicTimeEvents[i].Location + "\n" : "") + (manicTimeEvents[i].RequiredAttendee != null && manicTimeEvents[i].RequiredAttendee.Length > 0 ? "Required Attendees: " + string.Join(", ", manicTimeEvents[i].RequiredAttendee) + "\n" : ""));
+                activity.Description = (manicTimeEvents[i].Description ?? "") + (!string.IsNullOrWhiteSpace(manicTimeEvents[i].Location) ? "Location: " + manicTimeEvents[i].Location + "\n" : "") + (manicTimeEvents[i].RequiredAttendee != null && manicTimeEvents[i].RequiredAttendee.Length > 0 ? "Required Attendees: " + string.Join(", ", manicTimeEvents[i].RequiredAttendee) + "\n" : "");
                 // All activities from one call share the single group created before the loop.
-                activity.SetHost(host);
+                activity.Group = host;
                 // Clips the event to the requested range, e.g. an event 08:00-10:00 with from
                 // 09:00 gives 09:00-10:00.
-                activity.SetTimeInterval(from <= manicTimeEvents[i].Start ? manicTimeEvents[i].Start : from, to >= manicTimeEvents[i].End ? manicTimeEvents[i].End : to);
+                activity.StartTime = from <= manicTimeEvents[i].Start ? manicTimeEvents[i].Start : from;
+                activity.EndTime = to >= manicTimeEvents[i].End ? manicTimeEvents[i].End : to;
                 list.Add(activity);
             }
 
@@ -86,14 +87,15 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 }
 
                 var activity = getNewActivity();
-                activity.SetName(manicTimeEvents[i].Subject);
-                activity.SetTag(manicTimeEvents[i].Subject);
-                activity.SetIsShareable(manicTimeEvents[i].Sensitivity != CalendarItemSensitivityType.Normal);
-                activity.SetDescription((manicTimeEvents[i].TextBody ?? "") + (!string.IsNullOrWhiteSpace(manicTimeEvents[i].Location) ? "Location: " + manicTimeEvents[i].Location + "\n" : "") + (manicTimeEvents[i].RequiredAttendees != null && manicTimeEvents[i].RequiredAttendees.Length > 0 ? "Required Attendees: " + string.Join(", ", manicTimeEvents[i].RequiredAttendees.Select(r => r.Mailbox.EmailAddress)) + "\n" : ""));
-                activity.SetHost(host);
+                activity.Name = manicTimeEvents[i].Subject;
+                activity.Tag = manicTimeEvents[i].Subject;
+                activity.IsShareable = manicTimeEvents[i].Sensitivity != CalendarItemSensitivityType.Normal;
+                activity.Description = (manicTimeEvents[i].TextBody ?? "") + (!string.IsNullOrWhiteSpace(manicTimeEvents[i].Location) ? "Location: " + manicTimeEvents[i].Location + "\n" : "") + (manicTimeEvents[i].RequiredAttendees != null && manicTimeEvents[i].RequiredAttendees.Length > 0 ? "Required Attendees: " + string.Join(", ", manicTimeEvents[i].RequiredAttendees.Select(r => r.Mailbox.EmailAddress)) + "\n" : "");
+                activity.Group = host;
                 // ToLocal applies only when the event's own time is kept; a clipped bound uses
                 // from or to as passed in.
-                activity.SetTimeInterval(from <= manicTimeEvents[i].Start ? manicTimeEvents[i].Start.ToLocal() : from, to >= manicTimeEvents[i].End ? manicTimeEvents[i].End.ToLocal() : to);
+                activity.StartTime = from <= manicTimeEvents[i].Start ? manicTimeEvents[i].Start.ToLocal() : from;
+                activity.EndTime = to >= manicTimeEvents[i].End ? manicTimeEvents[i].End.ToLocal() : to;
                 list.Add(activity);
             }
 

@@ -19,13 +19,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
         public async Task AuthenticateAsync()
         {
-            var app = PublicClientApplicationBuilder.Create(ExchangeCalendarLoaderPluginConstants.ApiClientId)
-                .WithTenantId(ExchangeCalendarLoaderPluginConstants.ApiTenant)
+            var app = PublicClientApplicationBuilder.Create(AuthenticationConstants.ClientId)
+                .WithTenantId(AuthenticationConstants.Tenant)
                 .Build();
             // The handler named "Before" is registered as the after-access callback, so any cache
             // change made during interactive sign-in is captured into _serializedTokenCache.
             app.UserTokenCache.SetAfterAccess(SetBeforeAccessNotificationAsync);
-            var authResult = await app.AcquireTokenInteractive(new[] { ExchangeCalendarLoaderPluginConstants.ApiRequiredScopes }).ExecuteAsync();
+            var authResult = await app.AcquireTokenInteractive(new[] { AuthenticationConstants.GraphResource }).ExecuteAsync();
 
             _globalCredentials.SetGlobalCredentials(authResult, _serializedTokenCache, LogPrefix);
         }
@@ -43,8 +43,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 }
                 else
                 {
-                    var app = PublicClientApplicationBuilder.Create(ExchangeCalendarLoaderPluginConstants.ApiClientId)
-                        .WithTenantId(ExchangeCalendarLoaderPluginConstants.ApiTenant).Build();
+                    var app = PublicClientApplicationBuilder.Create(AuthenticationConstants.ClientId)
+                        .WithTenantId(AuthenticationConstants.Tenant).Build();
                     // The "After" handler is wired as before-access, so the saved cache is loaded
                     // before accounts are read and silent acquisition runs.
                     app.UserTokenCache.SetBeforeAccess(SetAfterAccessNotificationAsync);
@@ -58,7 +58,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     // If the cache holds no account, FirstOrDefault passes null and MSAL is
                     // expected to raise MsalUiRequiredException, which leads to interactive
                     // sign-in below.
-                    var authResult = await app.AcquireTokenSilent(new[] { ExchangeCalendarLoaderPluginConstants.ApiRequiredScopes }, accounts.FirstOrDefault()).ExecuteAsync();
+                    var authResult = await app.AcquireTokenSilent(new[] { AuthenticationConstants.GraphResource }, accounts.FirstOrDefault()).ExecuteAsync();
 
                     _globalCredentials.SetGlobalCredentials(authResult, _serializedTokenCache, LogPrefix);
                 }
@@ -93,7 +93,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     LogHelper.LogException(e);
                     try
                     {
-                        notification.TokenCache.Deserialize(_serializedTokenCache);
+                        notification.TokenCache.DeserializeMsalV2(_serializedTokenCache);
                     }
                     catch (Exception exception)
                     {

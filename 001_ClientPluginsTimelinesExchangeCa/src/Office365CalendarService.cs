@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Finkit.ManicTime.Client.Timelines.Messaging;
 using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.AppSettings;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -27,14 +28,21 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             this.timelinesMessageClient = timelinesMessageClient;
         }
 
+        /// <summary>Reads the items with the credentials stored on the timeline.</summary>
+        public Office365CalendarItem[] GetTimelineDataForPeriod(DateTime from, DateTime to, ExchangeCalendarTimeline timeline)
+        {
+            globCredentials.SetGlobalCredentialsFromTimelineOptions(timeline);
+            return GetCalendarItems(from, to, timeline).GetAwaiter().GetResult();
+        }
+
         public async Task<Office365CalendarItem[]> GetCalendarItems(DateTime from, DateTime to, ExchangeCalendarTimeline timeline = null)
         {
             await EnsureAuthenticated(timeline).ConfigureAwait(continueOnCapturedContext: false);
 
-            AuthenticationHeaderValue authorization = new AuthenticationHeaderValue("Bearer", globCredentials.ApiTokenValue);
+            AuthenticationHeaderValue authorization = new AuthenticationHeaderValue("Bearer", globCredentials.AccessToken);
             // The "s" format writes the dates as sortable ISO 8601 without an offset, e.g.
-            // 2024-03-01T09:00:00.
-            string calendarEventUrl = String.Format("https://outlook.office.com/api/v1.0/me/calendarview?startdatetime={0:s}&enddatetime={1:s}", from, to);
+            // 2024-03-01T09:00:00. The API address is the setting Office365ApiUrl.
+            string calendarEventUrl = String.Format("{0}me/calendarview?startdatetime={1:s}&enddatetime={2:s}", GlobalAppSettings.Get("Office365ApiUrl", "https://outlook.office.com/api/v1.0/"), from, to);
             string text;
             using (HttpClient client = new HttpClient())
             {
@@ -61,18 +69,18 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             TimeSpan tokenExpirationMargin = TimeSpan.FromMinutes(5);
             // Renews five minutes early so a token cannot expire between this check and the
             // request; a token due within that margin is treated as expired.
-            if (globCredentials.TokenExpires < DateTime.Now.Add(tokenExpirationMargin))
+            if (globCredentials.ValidUntilUtc < DateTime.Now.Add(tokenExpirationMargin))
             {
                 // refresh auth token
-                if (globCredentials.RefreshTokenValue != null)
+                if (globCredentials.SerializedTokenCache != null)
                 {
-                    await authentication.GetAccessTokenFromRefreshToken().ConfigureAwait(continueOnCapturedContext: false);
+                    await authentication.RefreshTokenSilentlyAsync(false).ConfigureAwait(continueOnCapturedContext: false);
                 }
                 else
                 {
                     // With no refresh token stored, the only way to get a new token is an
-                    // interactive device login.
-                    await authentication.GetAccessTokenFromDeviceLogin().ConfigureAwait(continueOnCapturedContext: false);
+                    // interactive sign-in.
+                    await authentication.AuthenticateAsync().ConfigureAwait(continueOnCapturedContext: false);
                 }
 
                 if (timeline != null)
@@ -82,12 +90,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
         private void UpdateTimeline(ExchangeCalendarTimeline timeline)
         {
-            timeline.ApiTokenValue = globCredentials.ApiTokenValue;
-            timeline.TokenExpires = globCredentials.TokenExpires.ToString();
-            // Each element of the refresh token is widened to int before storing it on the
+            timeline.AccessToken = globCredentials.AccessToken;
+            timeline.ValidUntilUtc = globCredentials.ValidUntilUtc.ToString();
+            // Each element of the token cache is widened to int before storing it on the
             // timeline.
-            timeline.RefreshTokenValue = globCredentials.RefreshTokenValue.Select(b => (int)b).ToArray();
-            timeline.UserMail = globCredentials.UserMail;
+            timeline.SerializedTokenCache = globCredentials.SerializedTokenCache.Select(b => (int)b).ToArray();
+            timeline.SerializedTokenCacheFormat = globCredentials.TokenCacheFormat;
             // Blocks on the send so the timeline's Version can be taken from the saved copy; later
             // saves would carry the old version without it.
             Timeline savedTimeline = timelinesMessageClient.SendEvent(timeline, new ExchangeCalendarEvent()).Result;

@@ -42,7 +42,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         {
             try
             {
-                ValidUntilUtc = DateTimeOffset.Parse(timeline.TokenValidUntilUtc);
+                ValidUntilUtc = DateTimeOffset.Parse(timeline.ValidUntilUtc);
             }
             catch (FormatException)
             {

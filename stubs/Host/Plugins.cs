@@ -107,7 +107,11 @@ namespace Finkit.ManicTime.Shared.ObjectBuilding
 
         private object Build(Type type)
         {
-            var constructor = type.GetConstructors().OrderByDescending(c => c.GetParameters().Length).First();
+            // The widest constructor that takes only services (no values, strings or arrays, which
+            // nothing registers), as the client's container picks it.
+            var constructor = type.GetConstructors()
+                .OrderByDescending(c => c.GetParameters().All(p => !p.ParameterType.IsValueType && !p.ParameterType.IsArray && p.ParameterType != typeof(string)))
+                .ThenByDescending(c => c.GetParameters().Length).First();
             return constructor.Invoke(constructor.GetParameters().Select(p => Resolve(p.ParameterType)).ToArray());
         }
     }

@@ -10,6 +10,7 @@ using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.AppSettings;
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Timeline = Finkit.ManicTime.Plugins.Timelines.Timeline;
 
@@ -32,7 +33,7 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
     private readonly GlobalAppSettings _globalAppSettings;
     /// <summary>
     /// Set only once OnViewLoaded has applied an existing timeline; TestConnection passes its
-    /// negation to UpdateOffline.
+    /// negation to RefreshTokenSilentlyAsync.
     /// </summary>
     private bool _isInitialPageDisplayed;
     private string _updateInterval;
@@ -49,7 +50,7 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
             if (_updateInterval == value)
                 return;
             _updateInterval = value;
-            RaisePropertyChanged();
+            OnPropertyChanged();
         }
     }
     public string Title
@@ -60,7 +61,7 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
             if (_title == value)
                 return;
             _title = value;
-            RaisePropertyChanged();
+            OnPropertyChanged();
         }
     }
     public bool ConnectionStatusVisible
@@ -71,7 +72,7 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
             if (_connectionStatusVisible == value)
                 return;
             _connectionStatusVisible = value;
-            RaisePropertyChanged();
+            OnPropertyChanged();
         }
     }
 
@@ -83,7 +84,7 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
             if (_isAuthSuccess == value)
                 return;
             _isAuthSuccess = value;
-            RaisePropertyChanged();
+            OnPropertyChanged();
         }
     }
 
@@ -95,7 +96,7 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
             if (_error == value)
                 return;
             _error = value;
-            RaisePropertyChanged();
+            OnPropertyChanged();
         }
     }
 
@@ -119,7 +120,7 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
         DisplayName = Strings.AddExchangeTimelineHeader;
         Title = Strings.AddExchangeTimelineHeader;
         UpdateInterval = DefaultUpdateInterval;
-        HelpUrl = WebTopics.HelpAddExchangeTimeline;
+        HelpTopic = WebTopics.HelpAddExchangeTimeline;
         IsAuthSuccess = false;
         TestConnectionCommand = new DelegateCommand(TestConnection) { IsEnabled= true};
     }
@@ -128,27 +129,27 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
     {
         base.OnViewLoaded(isReloaded);
 
-        if (State.Timeline == null)
+        if (WizardState.Timeline == null)
         {
             return;
         }
 
         // set existing settings
-        Title = String.IsNullOrEmpty(((ExchangeCalendarTimeline) State.Timeline).Title)
+        Title = String.IsNullOrEmpty(((ExchangeCalendarTimeline) WizardState.Timeline).TimelineName)
             ? Shared.TimelineName
-            : ((ExchangeCalendarTimeline) State.Timeline).Title;
+            : ((ExchangeCalendarTimeline) WizardState.Timeline).TimelineName;
 
-        var timeline = (ExchangeCalendarTimeline) State.Timeline;
+        var timeline = (ExchangeCalendarTimeline) WizardState.Timeline;
         if (timeline != null)
         {
-            var updateInterval = ((ExchangeCalendarTimeline) State.Timeline).UpdateInterval;
+            var updateInterval = ((ExchangeCalendarTimeline) WizardState.Timeline).UpdateInterval;
             // The interval is shown in days, so a 12-hour interval appears as "0.5", which the
             // integer check on leaving the page replaces with "1".
             UpdateInterval = updateInterval.TotalDays.ToString();
 
             // Loads the saved credentials of the timeline being edited, so a connection test uses
             // them.
-            _credentials.Update(timeline);
+            _credentials.SetGlobalCredentialsFromTimelineOptions(timeline);
         }
 
         _isInitialPageDisplayed = true;
@@ -161,7 +162,7 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
         try
         {
             // The argument is true only while no existing timeline has been loaded on this page.
-            await _authentication.UpdateOffline(!_isInitialPageDisplayed).ConfigureAwait(false);
+            await _authentication.RefreshTokenSilentlyAsync(!_isInitialPageDisplayed).ConfigureAwait(false);
             // Fetching one day's items, from today's date to today's date, proves both sign-in and
             // calendar access; any failure lands in the catch and shows the status.
             await _office365CalenderService.GetCalendarItems(Clock.Now().Date, Clock.Now().Date, null);
@@ -188,6 +189,7 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
 
             if (IsAuthSuccess)
             {
+                SaveTimeline();
                 return true;
             }
             else
@@ -198,6 +200,22 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
             }
         }));
 
+
+    /// <summary>
+    /// Creates the new timeline, or updates the edited one, with the title, the interval in days
+    /// and the credentials of the connection test, for the client to save.
+    /// </summary>
+    private void SaveTimeline()
+    {
+        var timeline = (ExchangeCalendarTimeline)(WizardState.Timeline ?? _timelineFactory.Create(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, Title));
+        timeline.TimelineName = Title;
+        timeline.UpdateInterval = TimeSpan.FromDays(int.Parse(UpdateInterval));
+        timeline.AccessToken = _credentials.AccessToken;
+        timeline.ValidUntilUtc = _credentials.ValidUntilUtc.ToString();
+        timeline.SerializedTokenCache = _credentials.SerializedTokenCache?.Select(value => (int)value).ToArray();
+        timeline.SerializedTokenCacheFormat = _credentials.TokenCacheFormat;
+        (WizardState.Timeline == null ? WizardState.NewTimelines : WizardState.UpdatedTimelines).Add(timeline);
+    }
 
     #region Next page
 
