@@ -37,7 +37,7 @@ if (command == "plugins")
     return 0;
 }
 
-host.LoadAll((type, exception) => Console.Error.WriteLine($"{type.FullName} failed to load: {exception.Message}"));
+host.LoadAll((type, exception) => Console.Error.WriteLine($"{type.FullName} failed to load: {exception.GetBaseException().Message}"));
 
 if (command == "document")
 {
@@ -70,7 +70,7 @@ if (command == "day")
     var (result, failure) = done.Task.Result;
     if (failure != null)
     {
-        Console.Error.WriteLine($"{failure.GetType().Name}: {failure.Message}");
+        Console.Error.WriteLine(Answer(() => throw failure));
         return 1;
     }
     foreach (var activity in result?.Groups.Where(a => a != null) ?? Enumerable.Empty<Activity>())
@@ -84,8 +84,16 @@ if (!host.Sources.ActivityFetchers.TryGetValue(timeline.TypeName, out var fetche
     return 1;
 }
 var to = DateTime.ParseExact(args[3], "yyyy-MM-dd", CultureInfo.InvariantCulture);
-foreach (var activity in fetcher.Enumerate(timeline, PluginHost.DayNumber(from), PluginHost.DayNumber(to), "", false))
-    Console.WriteLine(Format(activity));
+try
+{
+    foreach (var activity in fetcher.Enumerate(timeline, PluginHost.DayNumber(from), PluginHost.DayNumber(to), "", false))
+        Console.WriteLine(Format(activity));
+}
+catch (Exception exception)
+{
+    Console.Error.WriteLine(Answer(() => throw exception));
+    return 1;
+}
 return 0;
 
 static string GlobalDataDirectory() =>
