@@ -118,7 +118,4 @@ public class PluginHost
         foreach (var tracker in Builder.GetAllInstances<IDocumentRetreiver>()) yield return $"document tracker: {tracker.GetType().Name}";
         foreach (var provider in Builder.GetAllInstances<IApplicationStatusProvider>()) yield return $"status provider: {provider.GetType().Name}";
     }
-
-    /// <summary>The day number the client passes for a date.</summary>
-    public static int DayNumber(DateTime date) => (date.Date - DateTime.MinValue).Days;
 }

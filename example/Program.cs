@@ -2,6 +2,7 @@
 // stand-in, then calls what they registered.
 using System.Globalization;
 using Example;
+using Finkit.ManicTime.Client.Plugins;
 using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Timelines;
@@ -30,14 +31,14 @@ if (command == "plugins")
         var before = host.Registrations().ToHashSet();
         host.Load(part,
             type => Console.WriteLine($"{part}: {type.FullName} loaded"),
-            (type, exception) => Console.WriteLine($"{part}: {type.FullName} failed: {exception.GetBaseException().GetType().Name}: {exception.GetBaseException().Message}"));
+            (type, exception) => Console.WriteLine($"{part}: {type.FullName} failed: {Cause(exception)}"));
         foreach (var registration in host.Registrations().Where(r => !before.Contains(r)))
             Console.WriteLine($"  {registration}");
     }
     return 0;
 }
 
-host.LoadAll((type, exception) => Console.Error.WriteLine($"{type.FullName} failed to load: {exception.GetBaseException().Message}"));
+host.LoadAll((type, exception) => Console.Error.WriteLine($"{type.FullName} failed to load: {Cause(exception)}"));
 
 if (command == "document")
 {
@@ -70,7 +71,7 @@ if (command == "day")
     var (result, failure) = done.Task.Result;
     if (failure != null)
     {
-        Console.Error.WriteLine(Answer(() => throw failure));
+        Console.Error.WriteLine(Cause(failure));
         return 1;
     }
     foreach (var activity in result?.Groups.Where(a => a != null) ?? Enumerable.Empty<Activity>())
@@ -86,12 +87,12 @@ if (!host.Sources.ActivityFetchers.TryGetValue(timeline.TypeName, out var fetche
 var to = DateTime.ParseExact(args[3], "yyyy-MM-dd", CultureInfo.InvariantCulture);
 try
 {
-    foreach (var activity in fetcher.Enumerate(timeline, PluginHost.DayNumber(from), PluginHost.DayNumber(to), "", false))
+    foreach (var activity in fetcher.Enumerate(timeline, DateTimeHelper.DateTimeToDayOffset(from), DateTimeHelper.DateTimeToDayOffset(to), "", false))
         Console.WriteLine(Format(activity));
 }
 catch (Exception exception)
 {
-    Console.Error.WriteLine(Answer(() => throw exception));
+    Console.Error.WriteLine(Cause(exception));
     return 1;
 }
 return 0;
@@ -114,6 +115,9 @@ static string Answer(Func<string> ask)
     }
     catch (Exception exception)
     {
-        return $"{exception.GetBaseException().GetType().Name}: {exception.GetBaseException().Message}";
+        return Cause(exception);
     }
 }
+
+static string Cause(Exception exception) =>
+    $"{exception.GetBaseException().GetType().Name}: {exception.GetBaseException().Message}";

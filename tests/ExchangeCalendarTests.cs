@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using Example;
+using Finkit.ManicTime.Client.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Timelines;
 using Office365Calendar;
@@ -98,5 +99,5 @@ public class ExchangeCalendarTests : IDisposable
     }
 
     private List<Activity> Search(Timeline timeline, DateTime from, DateTime to) =>
-        _host.Sources.ActivityFetchers[Type].Enumerate(timeline, PluginHost.DayNumber(from), PluginHost.DayNumber(to), "", false).ToList();
+        _host.Sources.ActivityFetchers[Type].Enumerate(timeline, DateTimeHelper.DateTimeToDayOffset(from), DateTimeHelper.DateTimeToDayOffset(to), "", false).ToList();
 }

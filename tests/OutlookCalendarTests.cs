@@ -1,6 +1,7 @@
 using ClientPlugins.Timelines.OutlookCalendar;
 using ClientPlugins.Timelines.OutlookCalendar.Wizard;
 using Example;
+using Finkit.ManicTime.Client.Plugins;
 using Finkit.ManicTime.Client.Views;
 using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Plugins.Activities;
@@ -51,7 +52,7 @@ public class OutlookCalendarTests
     public void SearchGivesNewestDayFirstAndLatestEndFirst()
     {
         var found = _host.Sources.ActivityFetchers[Type].Enumerate(_timeline,
-            PluginHost.DayNumber(new DateTime(2024, 5, 5)), PluginHost.DayNumber(new DateTime(2024, 5, 7)), "", false);
+            DateTimeHelper.DateTimeToDayOffset(new DateTime(2024, 5, 5)), DateTimeHelper.DateTimeToDayOffset(new DateTime(2024, 5, 7)), "", false);
         Assert.Equal(new[] { "06 Review", "06 Focus block", "06 Standup", "06 Night deploy", "05 Night deploy" },
             found.Select(a => $"{a.StartTime:dd} {a.Name}"));
     }

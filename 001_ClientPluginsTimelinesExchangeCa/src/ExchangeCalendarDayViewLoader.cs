@@ -62,7 +62,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                         
                         // The days asked for, as day numbers (whole days since 0001-01-01): from
                         // the day of fromLocalTime to the day that toLocalTime ends.
-                        var exchangeActivityList = LoadActivitiesForDay((fromLocalTime.Date - DateTime.MinValue).Days, (toLocalTime.AddTicks(-1).Date - DateTime.MinValue).Days, timeline);
+                        var exchangeActivityList = LoadActivitiesForDay(DateTimeHelper.DateTimeToDayOffset(fromLocalTime), DateTimeHelper.DateTimeToDayOffset(toLocalTime.AddTicks(-1)), timeline);
 
                         var compare = Comparer<DateTimeOffset>.Default;
                         foreach (var exchangeActivity in exchangeActivityList)

@@ -53,6 +53,9 @@ namespace Finkit.ManicTime.Client.Plugins
     {
         public static DateTime DayOffsetToDateTime(int day, TimeSpan dayStart) =>
             DateTime.SpecifyKind(DateTime.MinValue.AddDays(day).Add(dayStart), DateTimeKind.Local);
+
+        /// <summary>The day number of the day a time falls on.</summary>
+        public static int DateTimeToDayOffset(DateTime time) => (time.Date - DateTime.MinValue).Days;
     }
 }
 
