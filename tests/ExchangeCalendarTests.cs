@@ -74,10 +74,12 @@ public class ExchangeCalendarTests : IDisposable
         Assert.EndsWith(expected, Assert.ThrowsAny<Exception>(() => Search(Timeline(null, token), Day, Day)).Message);
     }
 
-    [Fact]
-    public void DayViewMergesEntriesWithEqualTitles()
+    [Theory]
+    [InlineData("team@contoso.test", 4, "Sprint 09:00-11:00,Wrap-up 11:00-12:00")]
+    [InlineData("ann@contoso.test", 5, "Retro 10:00-11:00")]
+    public void DayViewMergesEntriesWithEqualTitles(string service, int day, string expected)
     {
-        Assert.Equal(new[] { "Sprint", "Wrap-up" }, DayView(Timeline("team@contoso.test", null)).Select(a => a.Name));
+        Assert.Equal(expected, string.Join(",", DayView(Timeline(service, null), new DateTime(2024, 3, day)).Select(a => $"{a.Name} {a.StartTime:HH:mm}-{a.EndTime:HH:mm}")));
     }
 
     private Timeline Timeline(string? service, string? token)
@@ -90,10 +92,10 @@ public class ExchangeCalendarTests : IDisposable
         return timeline;
     }
 
-    private List<Activity> DayView(Timeline timeline)
+    private List<Activity> DayView(Timeline timeline, DateTime? day = null)
     {
         var done = new TaskCompletionSource<Activity[]>();
-        _host.Sources.DayViewLoaders[Type].BeginLoad(new Dictionary<Timeline, object> { [timeline] = null }, Day, Day.AddDays(1),
+        _host.Sources.DayViewLoaders[Type].BeginLoad(new Dictionary<Timeline, object> { [timeline] = null }, day ?? Day, (day ?? Day).AddDays(1),
             (results, error) => { if (error != null) done.SetException(error); else done.SetResult(results[timeline].Groups); });
         return done.Task.Result.Where(a => a != null).ToList();
     }

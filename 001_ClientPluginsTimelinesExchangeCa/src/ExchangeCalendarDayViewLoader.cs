@@ -42,12 +42,6 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             {
                 try
                 {
-                    // The names are swapped on purpose: startTime begins at the end of the day and
-                    // only moves earlier, endTime begins at the start of the day and only moves
-                    // later, giving the earliest entry end and the latest entry start.
-                    DateTimeOffset? startTime = fromLocalTime.EndOfDay();
-                    DateTimeOffset? endTime = fromLocalTime.BeginningOfDay();
-
                     // Every requested timeline gets a key up front; timelines with no entries keep
                     // a null result.
                     var result = timelinesWithTimestamps.Keys.ToDictionary(t => t, t => (DayViewLoadResult)null);
@@ -55,6 +49,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     foreach (var entry in timelinesWithTimestamps)
                     {
                         var timeline = entry.Key;
+
+                        // Each timeline starts from its own bounds.
+                        // The names are swapped on purpose: startTime begins at the end of the day and
+                        // only moves earlier, endTime begins at the start of the day and only moves
+                        // later, giving the earliest entry end and the latest entry start.
+                        DateTimeOffset? startTime = fromLocalTime.EndOfDay();
+                        DateTimeOffset? endTime = fromLocalTime.BeginningOfDay();
 
                         Func<Group> group = () => timelineEntityFactory.Create<Group>(timeline);
                         Func<Activity> activityFactory = () => timelineEntityFactory.Create<Activity>(timeline);
@@ -95,13 +96,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                                 activityLength++;
                             else
                             {
-                                // Runs only at the first title change: the preceding entry is
-                                // emitted from endTime to that entry's start, and endTime moves to
-                                // its end.
+                                // Runs only at the first title change: the leading run of equal
+                                // titles is emitted as one activity, from its first entry's start
+                                // to its last entry's end, and endTime moves to that end.
                                 if (counter == 0)
                                 {
-                                    activity = activityFactory.Create(endTime.Value,
-                                        exchangeActivityList[i - 1].StartTime,
+                                    activity = activityFactory.Create(exchangeActivityList[0].StartTime,
+                                        exchangeActivityList[i - 1].EndTime,
                                         exchangeActivityList[i - 1].Title, group);
                                     activities[i - 1] = activity;
                                     endTime = exchangeActivityList[i - 1].EndTime;
@@ -148,6 +149,11 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                                 activities[i] = activity;
                             }
                         }
+
+                        // With no title change, every entry belongs to the leading run.
+                        if (counter == 0 && title == exchangeActivityList[0].Title)
+                            activities[activities.Length - 1] = activityFactory.Create(exchangeActivityList[0].StartTime,
+                                exchangeActivityList[activities.Length - 1].EndTime, title, group);
 
                         foreach (var value in activities)
                         {

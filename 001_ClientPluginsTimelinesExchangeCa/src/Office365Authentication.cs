@@ -21,6 +21,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         {
             var app = PublicClientApplicationBuilder.Create(AuthenticationConstants.ClientId)
                 .WithTenantId(AuthenticationConstants.Tenant)
+                .WithRedirectUri(AuthenticationConstants.ReplyUri)
                 .Build();
             // The handler named "Before" is registered as the after-access callback, so any cache
             // change made during interactive sign-in is captured into _serializedTokenCache.
