@@ -75,11 +75,12 @@ public class ExchangeCalendarTests : IDisposable
     }
 
     [Theory]
-    [InlineData("team@contoso.test", 4, "Sprint 09:00-11:00,Wrap-up 11:00-12:00")]
-    [InlineData("ann@contoso.test", 5, "Retro 10:00-11:00")]
-    public void DayViewMergesEntriesWithEqualTitles(string service, int day, string expected)
+    [InlineData("team@contoso.test", null, 4, "Sprint 09:00-11:00,Wrap-up 11:00-12:00")]
+    [InlineData("ann@contoso.test", null, 5, "Retro 10:00-11:00")]
+    [InlineData(null, "token-1", 6, "Standup 09:00-09:15,Lunch talk 12:00-12:50,Review 13:00-14:30,Close 15:00-15:30")]
+    public void DayViewMergesEntriesWithEqualTitles(string? service, string? token, int day, string expected)
     {
-        Assert.Equal(expected, string.Join(",", DayView(Timeline(service, null), new DateTime(2024, 3, day)).Select(a => $"{a.Name} {a.StartTime:HH:mm}-{a.EndTime:HH:mm}")));
+        Assert.Equal(expected, string.Join(",", DayView(Timeline(service, token), new DateTime(2024, 3, day)).Select(a => $"{a.Name} {a.StartTime:HH:mm}-{a.EndTime:HH:mm}")));
     }
 
     private Timeline Timeline(string? service, string? token)

@@ -59,7 +59,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
                         Func<Group> group = () => timelineEntityFactory.Create<Group>(timeline);
                         Func<Activity> activityFactory = () => timelineEntityFactory.Create<Activity>(timeline);
-                        Activity activity;
+                        Activity activity = null;
                         
                         // The days asked for, as day numbers (whole days since 0001-01-01): from
                         // the day of fromLocalTime to the day that toLocalTime ends.
@@ -82,18 +82,23 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                             continue;
 
                         var activities = new Activity[exchangeActivityList.Count];
+                        // order exchange activity List
+                        exchangeActivityList.Sort((x, y) => x.StartTime.CompareTo(y.StartTime));
                         // The run of equal titles is tracked from the first entry; activityLength
                         // counts matching entries and is later used as minutes.
                         string title = exchangeActivityList[0].Title;
                         int activityLength = 0, counter = 0;
                         for (int i = 0; i < exchangeActivityList.Count; i++)
                         {
-                            // order exchange activity List
-                            exchangeActivityList.Sort((x, y) => x.StartTime.CompareTo(y.StartTime));
-
                             // combine remainders activities into one full activity
                             if (exchangeActivityList[i].Title == title)
+                            {
                                 activityLength++;
+                                // A later run of equal titles ends with its last entry's end, and
+                                // endTime moves to that end.
+                                if (counter == 1)
+                                    endTime = activity.EndTime = exchangeActivityList[i].EndTime;
+                            }
                             else
                             {
                                 // Runs only at the first title change: the leading run of equal
