@@ -50,12 +50,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     {
                         var timeline = entry.Key;
 
-                        // Each timeline starts from its own bounds.
-                        // The names are swapped on purpose: startTime begins at the end of the day and
-                        // only moves earlier, endTime begins at the start of the day and only moves
-                        // later, giving the earliest entry end and the latest entry start.
-                        DateTimeOffset? startTime = fromLocalTime.EndOfDay();
-                        DateTimeOffset? endTime = fromLocalTime.BeginningOfDay();
+                        // The running end of the merged entries; it is first set at the first
+                        // change of title, before anything reads it.
+                        DateTimeOffset? endTime = null;
 
                         Func<Group> group = () => timelineEntityFactory.Create<Group>(timeline);
                         Func<Activity> activityFactory = () => timelineEntityFactory.Create<Activity>(timeline);
@@ -65,20 +62,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                         // the day of fromLocalTime to the day that toLocalTime ends.
                         var exchangeActivityList = LoadActivitiesForDay(DateTimeHelper.DateTimeToDayOffset(fromLocalTime), DateTimeHelper.DateTimeToDayOffset(toLocalTime.AddTicks(-1)), timeline);
 
-                        var compare = Comparer<DateTimeOffset>.Default;
-                        foreach (var exchangeActivity in exchangeActivityList)
-                        {
-                            if (startTime == null
-                                || (compare.Compare(startTime.Value, exchangeActivity.EndTime) > 0))
-                                startTime = exchangeActivity.EndTime;
-                            if (endTime == null
-                                || (compare.Compare(endTime.Value, exchangeActivity.StartTime) < 0))
-                                endTime = exchangeActivity.StartTime;
-                        }
-
-                        // startTime and endTime are never null here because they are initialised
-                        // above, so only an empty list skips the timeline.
-                        if (endTime == null || startTime == null || exchangeActivityList.Count == 0)
+                        // Only an empty list skips the timeline.
+                        if (exchangeActivityList.Count == 0)
                             continue;
 
                         var activities = new Activity[exchangeActivityList.Count];

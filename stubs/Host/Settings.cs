@@ -59,16 +59,6 @@ namespace Finkit.ManicTime.Client.Plugins
     }
 }
 
-namespace Finkit.ManicTime.Common
-{
-    public static class DateTimeExtensions
-    {
-        public static DateTime BeginningOfDay(this DateTime time) => time.Date;
-
-        public static DateTime EndOfDay(this DateTime time) => time.Date.AddDays(1).AddTicks(-1);
-    }
-}
-
 namespace Finkit.ManicTime.Utilities
 {
     public static class DateTimeConversions
