@@ -47,6 +47,18 @@ public class ExchangeCalendarTests : IDisposable
         var activities = DayView(_host.ReadTimeline(Path.Combine(Data, "exchange.timeline.json")));
 
         Assert.Equal(new[] { "Budget", "Demo" }, activities.Select(a => a.Name));
+
+        // A day that starts at noon runs to noon of the next day.
+        Environment.SetEnvironmentVariable("DayStart", "12:00");
+        try
+        {
+            Assert.Equal("Demo 04 15:00-16:00,Retro 05 10:00-11:00", string.Join(",", DayView(_host.ReadTimeline(Path.Combine(Data, "exchange.timeline.json")))
+                .Select(a => $"{a.Name} {a.StartTime:dd HH:mm}-{a.EndTime:HH:mm}")));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("DayStart", null);
+        }
     }
 
     [Fact]

@@ -25,14 +25,14 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             if (timeline.Properties.TryGetValue("Password", out var password) && timeline.Properties.TryGetValue("Service", out var service))
             {
                 // The stored password is decrypted only here, just before the Exchange call.
-                var calendarItems = LegacyApi.ExchangeCalendarService.GetCalendarItems((string)service, decryptPassword((string)password), from, to);
+                var calendarItems = LegacyApi.ExchangeCalendarService.GetCalendarItems((string)service, decryptPassword((string)password), from.Add(dayStartShift), to.Add(dayStartShift));
                 return MakeManicTimeActivities(getNewActivity, getNewGroup, calendarItems.ToArray(), from, to, dayStartShift);
             }
 
             // Use the office 365 stuff
             if (timeline.AccessToken != null)
             {
-                var calendarItems = office365CalenderService.GetTimelineDataForPeriod(from, to, timeline);
+                var calendarItems = office365CalenderService.GetTimelineDataForPeriod(from.Add(dayStartShift), to.Add(dayStartShift), timeline);
                 return MakeManicTimeActivities(getNewActivity, getNewGroup, calendarItems.ToArray(), from, to, dayStartShift);
             }
 
@@ -46,8 +46,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             var host = getNewGroup();
             for (var i = 0; i < manicTimeEvents.Length; i++)
             {
-                // The overlap test shifts the range by dayStartShift, but clipping below uses the
-                // unshifted from and to.
+                // The day starts at dayStartShift: the range fetched, the overlap test and the
+                // clipping below all shift from and to by it.
                 if (manicTimeEvents[i].IsCancelled || manicTimeEvents[i].End <= from.Add(dayStartShift) || manicTimeEvents[i].Start >= to.Add(dayStartShift))
                 {
                     continue;
@@ -61,10 +61,10 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 activity.Description = (manicTimeEvents[i].Description ?? "") + (!string.IsNullOrWhiteSpace(manicTimeEvents[i].Location) ? "Location: " + manicTimeEvents[i].Location + "\n" : "") + (manicTimeEvents[i].RequiredAttendee != null && manicTimeEvents[i].RequiredAttendee.Length > 0 ? "Required Attendees: " + string.Join(", ", manicTimeEvents[i].RequiredAttendee) + "\n" : "");
                 // All activities from one call share the single group created before the loop.
                 activity.Group = host;
-                // Clips the event to the requested range, e.g. an event 08:00-10:00 with from
+                // Clips the event to the shifted range, e.g. an event 08:00-10:00 with from
                 // 09:00 gives 09:00-10:00.
-                activity.StartTime = from <= manicTimeEvents[i].Start ? manicTimeEvents[i].Start : from;
-                activity.EndTime = to >= manicTimeEvents[i].End ? manicTimeEvents[i].End : to;
+                activity.StartTime = from.Add(dayStartShift) <= manicTimeEvents[i].Start ? manicTimeEvents[i].Start : from.Add(dayStartShift);
+                activity.EndTime = to.Add(dayStartShift) >= manicTimeEvents[i].End ? manicTimeEvents[i].End : to.Add(dayStartShift);
                 list.Add(activity);
             }
 
@@ -93,9 +93,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 activity.Description = (manicTimeEvents[i].TextBody ?? "") + (!string.IsNullOrWhiteSpace(manicTimeEvents[i].Location) ? "Location: " + manicTimeEvents[i].Location + "\n" : "") + (manicTimeEvents[i].RequiredAttendees != null && manicTimeEvents[i].RequiredAttendees.Length > 0 ? "Required Attendees: " + string.Join(", ", manicTimeEvents[i].RequiredAttendees.Select(r => r.Mailbox.EmailAddress)) + "\n" : "");
                 activity.Group = host;
                 // ToLocal applies only when the event's own time is kept; a clipped bound uses
-                // from or to as passed in.
-                activity.StartTime = from <= manicTimeEvents[i].Start ? manicTimeEvents[i].Start.ToLocal() : from;
-                activity.EndTime = to >= manicTimeEvents[i].End ? manicTimeEvents[i].End.ToLocal() : to;
+                // the shifted from or to as it is.
+                activity.StartTime = from.Add(dayStartShift) <= manicTimeEvents[i].Start ? manicTimeEvents[i].Start.ToLocal() : from.Add(dayStartShift);
+                activity.EndTime = to.Add(dayStartShift) >= manicTimeEvents[i].End ? manicTimeEvents[i].End.ToLocal() : to.Add(dayStartShift);
                 list.Add(activity);
             }
 

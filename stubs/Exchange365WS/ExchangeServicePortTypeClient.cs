@@ -34,6 +34,15 @@ public class ExchangeServicePortTypeClient
         return (view.MaxEntriesReturnedSpecified ? items.Take(view.MaxEntriesReturned) : items).ToArray();
     }
 
+    // No channel is opened here, so closing or aborting it has nothing to release.
+    public void Close()
+    {
+    }
+
+    public void Abort()
+    {
+    }
+
     private class Mailbox
     {
         public string User { get; set; }

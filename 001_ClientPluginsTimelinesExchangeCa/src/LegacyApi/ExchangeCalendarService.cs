@@ -30,7 +30,17 @@ public class ExchangeCalendarService
         request.MaxEntriesReturned = 100;
         request.MaxEntriesReturnedSpecified = true;
 
-        var res = client.GetCalendarItems(request);
-        return res;
+        try
+        {
+            var res = client.GetCalendarItems(request);
+            client.Close();
+            return res;
+        }
+        catch
+        {
+            // A failed call can leave the channel faulted, where Close would throw.
+            client.Abort();
+            throw;
+        }
     }
 }
