@@ -1,5 +1,7 @@
 using ClientPlugins.Timelines.GoogleCalendar;
+using ClientPlugins.Timelines.GoogleCalendar.Wizard;
 using Example;
+using Finkit.ManicTime.Client.Views;
 using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Timelines;
@@ -51,6 +53,29 @@ public class GoogleCalendarTests
             "06 00:00-07 00:00 Offsite [Work A4BDFC] ",
             "06 19:00-06 20:00 Dinner [Home 7AE7BF] ",
         }, result.Groups.Select(Line));
+        Assert.Equal(new[] { "Offsite" }, result.Groups.Where(a => a.IsReadOnly).Select(a => a.Name));
+    }
+
+    [Fact]
+    public async Task WizardShowsAFailedSignInOnceAndStartsNoOther()
+    {
+        var wizard = _host.Builder.GetInstance<AddGoogleCalendarTimelineViewModel>();
+        wizard.WizardState = new TimelineEditorWizardState();
+        var errors = 0;
+        var listShown = new TaskCompletionSource();
+        wizard.PropertyChanged += (_, e) =>
+        {
+            errors += e.PropertyName == "Error" ? 1 : 0;
+            if (e.PropertyName == "CalendarListVisible")
+                listShown.SetResult();
+        };
+
+        // A new user has no stored token, and no browser can be opened here: the sign-in fails.
+        wizard.AuthorizeCommand.Execute(null);
+        await listShown.Task.WaitAsync(TimeSpan.FromSeconds(30));
+
+        Assert.Equal(1, errors);
+        Assert.Null(wizard.CalendarList);
     }
 
     [Theory]

@@ -75,7 +75,7 @@ public class GoogleCalendarImporter {
                             ? to
                             : (to < @event.EndTime ? to : @event.EndTime);
                         if (@event.IsAllDay)
-                            activity.IsReadOnly = false;
+                            activity.IsReadOnly = true;
 
                         return activity;
                     });

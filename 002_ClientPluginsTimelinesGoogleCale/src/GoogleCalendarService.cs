@@ -40,7 +40,7 @@ public class GoogleCalendarService
             ApplicationName = "Get colors",
         };
 
-        var service = new CalendarService(initializer);
+        using var service = new CalendarService(initializer);
 
         var colors = await service.Colors.Get().ExecuteAsync();
         this.CalendarColors = colors.Calendar;
@@ -95,7 +95,7 @@ public class GoogleCalendarService
                               ApplicationName = "TIME APP",
                           };
 
-        var service = new CalendarService(initializer);
+        using var service = new CalendarService(initializer);
 
         var calendarList = await service.CalendarList.List().ExecuteAsync();
 
@@ -149,7 +149,7 @@ public class GoogleCalendarService
                               ApplicationName = "Get calendars"
                           };
 
-        var service = new CalendarService(initializer);
+        using var service = new CalendarService(initializer);
 
         var calendarList = await service.CalendarList.List().ExecuteAsync();
 

@@ -12,7 +12,7 @@ using Google.Apis.Services;
 
 namespace Google.Apis.Calendar.v3
 {
-    public class CalendarService
+    public class CalendarService : IDisposable
     {
         public static class Scope
         {
@@ -31,6 +31,11 @@ namespace Google.Apis.Calendar.v3
         public ColorsResource Colors { get; }
         public CalendarListResource CalendarList { get; }
         public EventsResource Events { get; }
+
+        // The data is read when the service is made, so there is no client to release.
+        public void Dispose()
+        {
+        }
 
         private class CalendarData
         {

@@ -188,11 +188,12 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
 			// path.
 			this._authorizationCancellation = null;
 		}
-		// Calendars are loaded even after a failed or cancelled authorization, so the catch below
-		// may replace an earlier Error with a second one.
+		// Calendars are loaded only with a credential; a failed or cancelled authorization starts
+		// no second sign-in.
 		try
 		{
-			await this.LoadCalendarsAsync();
+			if (this._credential != null)
+				await this.LoadCalendarsAsync();
 		}
 		catch (Exception ex)
 		{
@@ -240,7 +241,7 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
 		}
 		googleCalendarTimeline.TimelineName = string.IsNullOrEmpty(this.Title) ? Resources.ResourceManager.GetString("AddGoogleTimelineDefaultName") : this.Title;
 		googleCalendarTimeline.UpdateInterval = TimeSpan.FromMinutes(ArrayResources.GetDouble(0));
-		GoogleCalendarListItem[] array = (from e in this.CalendarList
+		GoogleCalendarListItem[] array = (from e in this.CalendarList ?? new GoogleCalendarListItem[0]
 			where e.IsSelected
 			select e).ToArray<GoogleCalendarListItem>();
 		// An empty selection is rejected and the list is shown again so the user can pick a
