@@ -53,12 +53,13 @@ namespace Plugins.Visio
         {
             DocumentInfo? documentInfo;
             dynamic? visioApplication = null;
+            dynamic? activeDocument = null;
             try
             {
                 // Attaches to the running instance registered under this ProgID rather than
                 // starting a new one.
                 visioApplication = GetRunningObjectTable("Visio.Application");
-                dynamic activeDocument = ReflectionDynamicWrapperExtension.Wrap(visioApplication).ActiveDocument;
+                activeDocument = ReflectionDynamicWrapperExtension.Wrap(visioApplication).ActiveDocument;
                 dynamic fullName = ReflectionDynamicWrapperExtension.Wrap(activeDocument).FullName;
                 // A null or empty name means no document is open, so the caller gets null instead
                 // of a blank entry.
@@ -78,8 +79,12 @@ namespace Plugins.Visio
             }
             finally
             {
-                // Release only when the lookup returned an object; if it threw, nothing was
-                // obtained and nothing needs releasing.
+                // Release only what the lookups returned, the document before its application; if
+                // a lookup threw, nothing was obtained from it and nothing needs releasing.
+                if (activeDocument != null)
+                {
+                    Marshal.ReleaseComObject(activeDocument);
+                }
                 if (visioApplication != null)
                 {
                     Marshal.ReleaseComObject(visioApplication);
