@@ -44,7 +44,8 @@ public class ExchangeCalendarTests : IDisposable
     [Fact]
     public void LegacyDayViewReadsTheMailboxWithTheDecryptedPassword()
     {
-        var activities = DayView(_host.ReadTimeline(Path.Combine(Data, "exchange.timeline.json")));
+        var timeline = _host.ReadTimeline(Path.Combine(Data, "exchange.timeline.json"));
+        var activities = DayView(timeline);
 
         Assert.Equal(new[] { "Budget", "Demo" }, activities.Select(a => a.Name));
 
@@ -52,7 +53,7 @@ public class ExchangeCalendarTests : IDisposable
         Environment.SetEnvironmentVariable("DayStart", "12:00");
         try
         {
-            Assert.Equal("Demo 04 15:00-16:00,Retro 05 10:00-11:00", string.Join(",", DayView(_host.ReadTimeline(Path.Combine(Data, "exchange.timeline.json")))
+            Assert.Equal("Demo 04 15:00-16:00,Retro 05 10:00-11:00", string.Join(",", DayView(timeline)
                 .Select(a => $"{a.Name} {a.StartTime:dd HH:mm}-{a.EndTime:HH:mm}")));
         }
         finally
