@@ -13,7 +13,7 @@ namespace Tests;
 public class ExchangeCalendarTests : IDisposable
 {
     private const string Type = "ManicTime/ExchangeCalendar";
-    private static readonly string Data = Path.Combine(AppContext.BaseDirectory, "data", "001");
+    private static readonly string Data = Path.Combine(AppContext.BaseDirectory, "data", "exchange");
     private static readonly DateTime Day = new(2024, 3, 4);
     private readonly Office365CalendarServer _server;
     private readonly PluginHost _host = new(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));

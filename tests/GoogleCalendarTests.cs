@@ -18,7 +18,7 @@ public class GoogleCalendarTests
 
     public GoogleCalendarTests()
     {
-        Environment.SetEnvironmentVariable("GoogleCalendarDataFile", Path.Combine(AppContext.BaseDirectory, "data/002/calendars.json"));
+        Environment.SetEnvironmentVariable("GoogleCalendarDataFile", Path.Combine(AppContext.BaseDirectory, "data/google/calendars.json"));
         Exception failure = null;
         _host.Load("ClientPlugins.Timelines.GoogleCalendar", _ => { }, (_, exception) => failure = exception);
         Assert.IsType<NotSupportedException>(failure.GetBaseException());

@@ -11,7 +11,7 @@ using OutlookCalendarItem = ClientPlugins.Timelines.OutlookCalendar.OutlookCalen
 
 namespace Tests;
 
-/// <summary>The Outlook calendar part, loaded as the example loads it, over tests/data/003/store.json.</summary>
+/// <summary>The Outlook calendar part, loaded as the example loads it, over tests/data/outlook/store.json.</summary>
 public class OutlookCalendarTests
 {
     private const string Type = OutlookCalendarLoaderPlugin.TimelineTypeName;
@@ -20,9 +20,9 @@ public class OutlookCalendarTests
 
     public OutlookCalendarTests()
     {
-        Environment.SetEnvironmentVariable("OutlookStoreFile", Path.GetFullPath(Path.Combine("data", "003", "store.json")));
+        Environment.SetEnvironmentVariable("OutlookStoreFile", Path.GetFullPath(Path.Combine("data", "outlook", "store.json")));
         _host.Load("ClientPlugins.Timelines.OutlookCalendar", _ => { }, (_, e) => throw e);
-        _timeline = (OutlookCalendarTimeline)_host.ReadTimeline(Path.Combine("data", "003", "timeline.json"));
+        _timeline = (OutlookCalendarTimeline)_host.ReadTimeline(Path.Combine("data", "outlook", "timeline.json"));
     }
 
     private string[] Day(string date)
