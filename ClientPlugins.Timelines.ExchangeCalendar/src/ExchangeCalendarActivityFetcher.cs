@@ -19,16 +19,16 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
     {
         private readonly ITimelineEntityFactory timelineEntityFactory;
         private readonly Office365Credentials credentials;
-        private readonly Office365CalendarService office365CalenderService;
-        private readonly IPE iIpe;
+        private readonly Office365CalendarService office365CalendarService;
+        private readonly IPE passwordProtection;
         private readonly GlobalAppSettings globalAppSettings;
 
-        public ExchangeCalendarActivityFetcher(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings)
+        public ExchangeCalendarActivityFetcher(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalendarService, IPE passwordProtection, GlobalAppSettings globalAppSettings)
         {
             this.timelineEntityFactory = timelineEntityFactory;
             this.credentials = credentials;
-            this.office365CalenderService = office365CalenderService;
-            this.iIpe = iIpe;
+            this.office365CalendarService = office365CalendarService;
+            this.passwordProtection = passwordProtection;
             this.globalAppSettings = globalAppSettings;
         }
 
@@ -36,7 +36,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         {
             // Entries are sorted by start time before activities are built, so results come out in
             // chronological order.
-            var exchangeActivityList = new ExchangeCalendarDayViewLoader(timelineEntityFactory, credentials, office365CalenderService, iIpe, globalAppSettings).LoadActivitiesForDay(startDate, endDate, timeline).OrderBy(x => x.StartTime);
+            var exchangeActivityList = new ExchangeCalendarDayViewLoader(timelineEntityFactory, credentials, office365CalendarService, passwordProtection, globalAppSettings).LoadActivitiesForDay(startDate, endDate, timeline).OrderBy(x => x.StartTime);
 
 
             foreach (var exchangeActivity in exchangeActivityList)

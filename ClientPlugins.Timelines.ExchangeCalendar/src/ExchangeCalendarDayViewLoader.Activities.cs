@@ -19,7 +19,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             var activities = ExchangeCalendarImporter.GetEvents((ExchangeCalendarTimeline)timeline,
                 () => timelineEntityFactory.Create<Group>(timeline), () => timelineEntityFactory.Create<Activity>(timeline),
                 DateTimeHelper.DayOffsetToDateTime(startDate, TimeSpan.Zero), DateTimeHelper.DayOffsetToDateTime(endDate + 1, TimeSpan.Zero),
-                office365CalenderService, iIpe.Decrypt, globalAppSettings.GetDayStart(null, false).TimeOfDay);
+                office365CalendarService, passwordProtection.Decrypt, globalAppSettings.GetDayStart(null, false).TimeOfDay);
             return activities.Select(a => new ExchangeActivity { Title = a.Name, StartTime = a.StartTime, EndTime = a.EndTime }).ToList();
         }
 

@@ -30,23 +30,23 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             serviceRegistry.RegisterInstance<Office365Credentials>();
             serviceRegistry.RegisterInstance<Office365CalendarService>();
 
-            var timelineType = new TimelineType(pluginContext.Spec, "ManicTime/ExchangeCalendar", () => translator.Translate("ManicTime.Plugin.ExchangeCalendar.Name"));
+            var timelineType = new TimelineType(pluginContext.Spec, ExchangeCalendarLoaderPluginConstants.TimelineTypeName, () => translator.Translate(NameTranslationKey));
             timelineTypeRegistry.RegisterTimelineType(timelineType);
             // The factory and entity names must match
             // ExchangeCalendarLoaderPluginConstants.TimelineTypeName, or stored timelines won't
             // map to this type.
-            timelineTypeRegistry.RegisterTimelineFactory<ExchangeCalendarTimeline>(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, () => new ExchangeCalendarTimeline(timelineType, "ManicTime/ExchangeCalendar", "ManicTime/ExchangeCalendar", _ => this.translator.Translate("ManicTime.Plugin.ExchangeCalendar.Name")));
-            timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>("ManicTime/ExchangeCalendar", () => new SingleGroupActivity(null));
+            timelineTypeRegistry.RegisterTimelineFactory<ExchangeCalendarTimeline>(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, () => new ExchangeCalendarTimeline(timelineType, ExchangeCalendarLoaderPluginConstants.TimelineTypeName, ExchangeCalendarLoaderPluginConstants.TimelineTypeName, _ => this.translator.Translate(NameTranslationKey)));
+            timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, () => new SingleGroupActivity(null));
             // The day view is built once at load, and the same instance is registered for every
             // timeline of this type.
-            var build = objectBuilder.Build<ExchangeCalendarDayViewLoader>();
-            var sourceType = new SourceType("ManicTime/ExchangeCalendar", () => translator.Translate("ManicTime.Plugin.ExchangeCalendar.Name"), 13)
+            var dayViewLoader = objectBuilder.Build<ExchangeCalendarDayViewLoader>();
+            var sourceType = new SourceType(ExchangeCalendarLoaderPluginConstants.SourceTypeName, () => translator.Translate(NameTranslationKey), 13)
                 .WithHelpTopic(WebTopics.HelpAddExchangeTimeline)
                 .WithDescription(() => translator.Translate("UI.ExchangeCalendar"));
             sourceTypeRegistry.RegisterSourceType(sourceType);
-            sourceTypeRegistry.RegisterActivityFetcher("ManicTime/ExchangeCalendar", objectBuilder.Build<ExchangeCalendarActivityFetcher>());
-            sourceTypeRegistry.RegisterTimelineEditorWizard("ManicTime/ExchangeCalendar", serviceLocator.GetInstance<AddExchangeCalendarSourceTimelineViewModel>);
-            sourceTypeRegistry.RegisterDayViewLoader("ManicTime/ExchangeCalendar", build);
+            sourceTypeRegistry.RegisterActivityFetcher(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, objectBuilder.Build<ExchangeCalendarActivityFetcher>());
+            sourceTypeRegistry.RegisterTimelineEditorWizard(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, serviceLocator.GetInstance<AddExchangeCalendarSourceTimelineViewModel>);
+            sourceTypeRegistry.RegisterDayViewLoader(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, dayViewLoader);
         }
     }
 

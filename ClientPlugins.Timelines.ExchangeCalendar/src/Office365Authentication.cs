@@ -10,7 +10,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         private readonly Office365Credentials _globalCredentials;
         private byte[] _serializedTokenCache;
 
-        private const string LogPrefix = "MsalV3";
+        private const string TokenCacheFormat = "MsalV3";
 
         public Office365Authentication(Office365Credentials globalCredentials)
         {
@@ -23,12 +23,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 .WithTenantId(AuthenticationConstants.Tenant)
                 .WithRedirectUri(AuthenticationConstants.ReplyUri)
                 .Build();
-            // The handler named "Before" is registered as the after-access callback, so any cache
-            // change made during interactive sign-in is captured into _serializedTokenCache.
-            app.UserTokenCache.SetAfterAccess(SetBeforeAccessNotificationAsync);
+            // The after-access handler captures any cache change made during interactive sign-in
+            // into _serializedTokenCache.
+            app.UserTokenCache.SetAfterAccess(AfterAccessNotification);
             var authResult = await app.AcquireTokenInteractive(new[] { AuthenticationConstants.GraphResource }).ExecuteAsync();
 
-            _globalCredentials.SetGlobalCredentials(authResult, _serializedTokenCache, LogPrefix);
+            _globalCredentials.SetGlobalCredentials(authResult, _serializedTokenCache, TokenCacheFormat);
         }
 
         public async Task RefreshTokenSilentlyAsync(bool shouldAuthenticate)
@@ -46,22 +46,22 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 {
                     var app = PublicClientApplicationBuilder.Create(AuthenticationConstants.ClientId)
                         .WithTenantId(AuthenticationConstants.Tenant).Build();
-                    // The "After" handler is wired as before-access, so the saved cache is loaded
-                    // before accounts are read and silent acquisition runs.
-                    app.UserTokenCache.SetBeforeAccess(SetAfterAccessNotificationAsync);
+                    // The before-access handler loads the saved cache before accounts are read and
+                    // silent acquisition runs.
+                    app.UserTokenCache.SetBeforeAccess(BeforeAccessNotification);
 
                     var accounts = await app.GetAccountsAsync().ConfigureAwait(false);
 
                     // Registered after GetAccountsAsync so that only the silent acquisition's
                     // cache changes are written back.
-                    app.UserTokenCache.SetAfterAccess(SetBeforeAccessNotificationAsync);
+                    app.UserTokenCache.SetAfterAccess(AfterAccessNotification);
 
                     // If the cache holds no account, FirstOrDefault passes null and MSAL is
                     // expected to raise MsalUiRequiredException, which leads to interactive
                     // sign-in below.
                     var authResult = await app.AcquireTokenSilent(new[] { AuthenticationConstants.GraphResource }, accounts.FirstOrDefault()).ExecuteAsync();
 
-                    _globalCredentials.SetGlobalCredentials(authResult, _serializedTokenCache, LogPrefix);
+                    _globalCredentials.SetGlobalCredentials(authResult, _serializedTokenCache, TokenCacheFormat);
                 }
             }
             catch (Exception exception)
@@ -79,7 +79,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             }
         }
 
-        private void SetAfterAccessNotificationAsync(TokenCacheNotificationArgs notification)
+        private void BeforeAccessNotification(TokenCacheNotificationArgs notification)
         {
             if (_serializedTokenCache != null)
             {
@@ -104,7 +104,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             }
         }
 
-        private void SetBeforeAccessNotificationAsync(TokenCacheNotificationArgs notification)
+        private void AfterAccessNotification(TokenCacheNotificationArgs notification)
         {
             // Re-serializes only when MSAL reports a change, so an unchanged cache keeps the bytes
             // already held.

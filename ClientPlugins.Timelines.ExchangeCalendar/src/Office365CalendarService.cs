@@ -18,12 +18,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
     public class Office365CalendarService
     {
         private readonly Office365Authentication authentication;
-        private readonly Office365Credentials globCredentials;
+        private readonly Office365Credentials globalCredentials;
         private readonly TimelinesMessageClient timelinesMessageClient;
 
-        public Office365CalendarService(Office365Credentials globCredentials, Office365Authentication authentication, TimelinesMessageClient timelinesMessageClient)
+        public Office365CalendarService(Office365Credentials globalCredentials, Office365Authentication authentication, TimelinesMessageClient timelinesMessageClient)
         {
-            this.globCredentials = globCredentials;
+            this.globalCredentials = globalCredentials;
             this.authentication = authentication;
             this.timelinesMessageClient = timelinesMessageClient;
         }
@@ -31,7 +31,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         /// <summary>Reads the items with the credentials stored on the timeline.</summary>
         public Office365CalendarItem[] GetTimelineDataForPeriod(DateTime from, DateTime to, ExchangeCalendarTimeline timeline)
         {
-            globCredentials.SetGlobalCredentialsFromTimelineOptions(timeline);
+            globalCredentials.SetGlobalCredentialsFromTimelineOptions(timeline);
             return GetCalendarItems(from, to, timeline).GetAwaiter().GetResult();
         }
 
@@ -39,7 +39,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         {
             await EnsureAuthenticated(timeline).ConfigureAwait(continueOnCapturedContext: false);
 
-            AuthenticationHeaderValue authorization = new AuthenticationHeaderValue("Bearer", globCredentials.AccessToken);
+            AuthenticationHeaderValue authorization = new AuthenticationHeaderValue("Bearer", globalCredentials.AccessToken);
             // The "s" format writes the dates as sortable ISO 8601 without an offset, e.g.
             // 2024-03-01T09:00:00. The API address is the setting Office365ApiUrl.
             string calendarEventUrl = String.Format("{0}me/calendarview?startdatetime={1:s}&enddatetime={2:s}", GlobalAppSettings.Get("Office365ApiUrl", "https://outlook.office.com/api/v1.0/"), from, to);
@@ -60,8 +60,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             }
 
             // The event list sits under the response's "value" property.
-            var parsed = JsonConvert.DeserializeObject<Office365CalendarItem[]>(JObject.Parse(text)["value"].ToString(), new JsonSerializerSettings());
-            return parsed;
+            return JsonConvert.DeserializeObject<Office365CalendarItem[]>(JObject.Parse(text)["value"].ToString(), new JsonSerializerSettings());
         }
 
         private async Task EnsureAuthenticated(ExchangeCalendarTimeline timeline)
@@ -69,10 +68,10 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             TimeSpan tokenExpirationMargin = TimeSpan.FromMinutes(5);
             // Renews five minutes early so a token cannot expire between this check and the
             // request; a token due within that margin is treated as expired.
-            if (globCredentials.ValidUntilUtc < DateTime.Now.Add(tokenExpirationMargin))
+            if (globalCredentials.ValidUntilUtc < DateTime.Now.Add(tokenExpirationMargin))
             {
                 // refresh auth token
-                if (globCredentials.SerializedTokenCache != null)
+                if (globalCredentials.SerializedTokenCache != null)
                 {
                     await authentication.RefreshTokenSilentlyAsync(false).ConfigureAwait(continueOnCapturedContext: false);
                 }
@@ -90,12 +89,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
         private void UpdateTimeline(ExchangeCalendarTimeline timeline)
         {
-            timeline.AccessToken = globCredentials.AccessToken;
-            timeline.ValidUntilUtc = globCredentials.ValidUntilUtc.ToString();
+            timeline.AccessToken = globalCredentials.AccessToken;
+            timeline.ValidUntilUtc = globalCredentials.ValidUntilUtc.ToString();
             // Each element of the token cache is widened to int before storing it on the
             // timeline.
-            timeline.SerializedTokenCache = globCredentials.SerializedTokenCache.Select(b => (int)b).ToArray();
-            timeline.SerializedTokenCacheFormat = globCredentials.TokenCacheFormat;
+            timeline.SerializedTokenCache = globalCredentials.SerializedTokenCache.Select(b => (int)b).ToArray();
+            timeline.SerializedTokenCacheFormat = globalCredentials.TokenCacheFormat;
             // Blocks on the send so the timeline's Version can be taken from the saved copy; later
             // saves would carry the old version without it.
             Timeline savedTimeline = timelinesMessageClient.SendEvent(timeline, new ExchangeCalendarEvent()).Result;

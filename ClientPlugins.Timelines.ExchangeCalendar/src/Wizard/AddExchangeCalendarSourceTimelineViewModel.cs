@@ -28,8 +28,8 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
     private readonly ITimelineEntityFactory _timelineEntityFactory;
     private readonly Office365Authentication _authentication;
     private readonly Office365Credentials _credentials;
-    private readonly Office365CalendarService _office365CalenderService;
-    private readonly IPE _iIpe;
+    private readonly Office365CalendarService _office365CalendarService;
+    private readonly IPE _passwordProtection;
     private readonly GlobalAppSettings _globalAppSettings;
     /// <summary>
     /// Set only once OnViewLoaded has applied an existing timeline; TestConnection passes its
@@ -105,16 +105,16 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
         ITimelineEntityFactory timelineEntityFactory,
         Office365Credentials credentials,
         Office365Authentication authentication,
-        Office365CalendarService office365CalenderService,
-        IPE iIpe,
+        Office365CalendarService office365CalendarService,
+        IPE passwordProtection,
         GlobalAppSettings globalAppSettings)
     {
         _timelineFactory = timelineFactory;
         _timelineEntityFactory = timelineEntityFactory;
         _credentials = credentials;
         _authentication = authentication;
-        _office365CalenderService = office365CalenderService;
-        _iIpe = iIpe;
+        _office365CalendarService = office365CalendarService;
+        _passwordProtection = passwordProtection;
         _globalAppSettings = globalAppSettings;
 
         DisplayName = Strings.AddExchangeTimelineHeader;
@@ -135,14 +135,14 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
         }
 
         // set existing settings
-        Title = String.IsNullOrEmpty(((ExchangeCalendarTimeline) WizardState.Timeline).TimelineName)
+        Title = String.IsNullOrEmpty(WizardState.Timeline.TimelineName)
             ? Shared.TimelineName
-            : ((ExchangeCalendarTimeline) WizardState.Timeline).TimelineName;
+            : WizardState.Timeline.TimelineName;
 
         var timeline = (ExchangeCalendarTimeline) WizardState.Timeline;
         if (timeline != null)
         {
-            var updateInterval = ((ExchangeCalendarTimeline) WizardState.Timeline).UpdateInterval;
+            var updateInterval = timeline.UpdateInterval;
             // The interval is shown in days, so a 12-hour interval appears as "0.5", which the
             // integer check on leaving the page replaces with "1".
             UpdateInterval = updateInterval.TotalDays.ToString();
@@ -165,7 +165,7 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
             await _authentication.RefreshTokenSilentlyAsync(!_isInitialPageDisplayed).ConfigureAwait(false);
             // Fetching one day's items, from today's date to today's date, proves both sign-in and
             // calendar access; any failure lands in the catch and shows the status.
-            await _office365CalenderService.GetCalendarItems(Clock.Now().Date, Clock.Now().Date, null);
+            await _office365CalendarService.GetCalendarItems(Clock.Now().Date, Clock.Now().Date, null);
             // Only a successful fetch sets this, and CanMoveToNextPage refuses to finish the
             // wizard until it is true.
             IsAuthSuccess = true;
@@ -178,8 +178,8 @@ public class AddExchangeCalendarSourceTimelineViewModel : WizardModel<TimelineEd
         }
     }
 
-    public override System.Threading.Tasks.Task<bool> CanMoveToNextPage()
-        => System.Threading.Tasks.Task.Run(() => System.Windows.Application.Current.Dispatcher.Invoke(() => {
+    public override Task<bool> CanMoveToNextPage()
+        => Task.Run(() => System.Windows.Application.Current.Dispatcher.Invoke(() => {
             // Empty or non-integer input, such as "abc" or "2.5", is reset to the default rather
             // than blocking the page.
             if (String.IsNullOrEmpty(UpdateInterval) || !int.TryParse(UpdateInterval, out int _))
