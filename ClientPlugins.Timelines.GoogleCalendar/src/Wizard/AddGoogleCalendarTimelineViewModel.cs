@@ -137,7 +137,7 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
 		base.HelpTopic = WebTopics.HelpAddGoogleTimeline;
 		// OnAuthorize is async void, so its own try blocks must catch everything; exceptions would
 		// otherwise escape to the dispatcher.
-		this.AuthorizeCommand = new DelegateCommand(new Action(this.OnAuthorize));
+		this.AuthorizeCommand = new DelegateCommand(this.OnAuthorize);
 	}
 
 	public override async void OnViewLoaded(bool isReloaded)
@@ -208,13 +208,12 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
 		// Runs ApplySettingsOnDispatcher on a worker task, which then blocks on Dispatcher.Invoke
 		// so ApplySettings touches view-model state on the UI thread without blocking the UI
 		// thread itself.
-		return await Task.Factory.StartNew(new Func<bool>(this.ApplySettingsOnDispatcher));
+		return await Task.Factory.StartNew(this.ApplySettingsOnDispatcher);
 	}
 
 	private async Task<bool> ConnectAsync(CancellationToken cancellationToken)
 	{
-		UserCredential credential = await this._googleCalendarService.GetCredentialsAsync(this._userId, cancellationToken);
-		this._credential = credential;
+		this._credential = await this._googleCalendarService.GetCredentialsAsync(this._userId, cancellationToken);
 		return this._credential != null;
 	}
 
@@ -241,18 +240,18 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
 		}
 		googleCalendarTimeline.TimelineName = string.IsNullOrEmpty(this.Title) ? Resources.ResourceManager.GetString("AddGoogleTimelineDefaultName") : this.Title;
 		googleCalendarTimeline.UpdateInterval = TimeSpan.FromMinutes(ArrayResources.GetDouble(0));
-		GoogleCalendarListItem[] array = (from e in this.CalendarList ?? new GoogleCalendarListItem[0]
+		GoogleCalendarListItem[] selectedCalendars = (from e in this.CalendarList ?? new GoogleCalendarListItem[0]
 			where e.IsSelected
-			select e).ToArray<GoogleCalendarListItem>();
+			select e).ToArray();
 		// An empty selection is rejected and the list is shown again so the user can pick a
 		// calendar; the wizard stays on this page.
-		if (!array.Any<GoogleCalendarListItem>())
+		if (!selectedCalendars.Any())
 		{
 			this.Error = new ApplicationException("At least one calendar needs to be selected.");
 			this.CalendarListVisible = true;
 			return false;
 		}
-		googleCalendarTimeline.CalendarsToShow = array.Select((GoogleCalendarListItem e) => e.Id).ToArray<string>();
+		googleCalendarTimeline.CalendarsToShow = selectedCalendars.Select(e => e.Id).ToArray();
 		// Checked again because a new timeline goes to NewTimelines and an edited one to
 		// UpdatedTimelines.
 		if (base.WizardState.Timeline == null)
@@ -300,7 +299,7 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
 			this.CalendarList = await this._googleCalendarService.GetCalendarList(googleCalendarTimeline.UserId);
 			if (googleCalendarTimeline.CalendarsToShow != null)
 			{
-				this.CalendarList.Each(delegate(GoogleCalendarListItem e)
+				this.CalendarList.Each(e =>
 				{
 					// Selection is restored only for calendars still returned by the service;
 					// stored ids that no longer appear are silently dropped from the list.
@@ -316,7 +315,7 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
 
 	private bool ApplySettingsOnDispatcher()
 	{
-		return Application.Current.Dispatcher.Invoke<bool>(new Func<bool>(this.ApplySettingsCallback));
+		return Application.Current.Dispatcher.Invoke(this.ApplySettingsCallback);
 	}
 
 	private bool ApplySettingsCallback()
