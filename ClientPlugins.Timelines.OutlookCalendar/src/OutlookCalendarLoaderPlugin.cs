@@ -8,6 +8,7 @@ using Finkit.ManicTime.Shared.ObjectBuilding;
 using Finkit.ManicTime.Shared.Plugins;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using Finkit.ManicTime.Client;
+using ClientPlugins.Timelines.OutlookCalendar.Wizard;
 
 namespace ClientPlugins.Timelines.OutlookCalendar
 {
@@ -50,14 +51,11 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             // The factory runs per timeline, so each instance gets its own OutlookCalendarTimeline
             // wired to the one shared timelineType.
             timelineTypeRegistry.RegisterTimelineFactory<OutlookCalendarTimeline>(TimelineTypeName, () =>
-            {
-                var timeline = new OutlookCalendarTimeline(
+                new OutlookCalendarTimeline(
                     timelineType,
                     TimelineTypeName,
                     "OutlookCalendarTimeline",
-                    timeline1 => $"{timelineType.GetDisplayName(timeline1)}");
-                return timeline;
-            });
+                    timeline => $"{timelineType.GetDisplayName(timeline)}"));
 
             timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>(TimelineTypeName, () => new SingleGroupActivity());
 
@@ -70,15 +68,15 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             sourceTypeRegistry.RegisterDayViewLoader(TimelineTypeName, outlookCalendarViewLoader);
 
             var sourceType = new SourceType(TimelineTypeName,
-                () => _translator.Translate("ManicTime.Plugin.OutlookCalendar.Name", "Name"),
+                () => _translator.Translate(TimelineTranslationSet, "Name"),
                 14).WithHelpTopic(WebTopics.HelpAddOutlookTimeline)
-                .WithDescription(() => _translator.Translate("ManicTime.Plugin.OutlookCalendar.Name", "Name.Instance"));
+                .WithDescription(() => _translator.Translate(TimelineTranslationSet, "Name.Instance"));
 
             sourceTypeRegistry.RegisterSourceType(sourceType);
 
             // The wizard is passed as a method group, so a new view model is resolved each time
             // the wizard opens.
-            sourceTypeRegistry.RegisterTimelineEditorWizard(TimelineTypeName, serviceLocator.GetInstance<ClientPlugins.Timelines.OutlookCalendar.Wizard.AddOutlookCalendarSourceTimelineViewModel>);
+            sourceTypeRegistry.RegisterTimelineEditorWizard(TimelineTypeName, serviceLocator.GetInstance<AddOutlookCalendarSourceTimelineViewModel>);
         }
     }
 }

@@ -2,7 +2,7 @@ using Finkit.ManicTime.Client.Main.Views;
 
 namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 {
-    public partial class AddOutlookCalendarSourceTimelineView : Finkit.ManicTime.Client.Main.Views.ViewControl
+    public partial class AddOutlookCalendarSourceTimelineView : ViewControl
     {
         /// <summary>
         /// InitializeComponent must run first so the XAML-defined controls exist before any use.

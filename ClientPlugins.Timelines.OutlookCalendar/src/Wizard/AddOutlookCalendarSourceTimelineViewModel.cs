@@ -110,13 +110,10 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 		{
 			base.OnViewLoaded(isReloaded);
 
-			List<OutlookCalendarModelItem> outlookCalendars = OutlookCalendarCache.Refresh().Select(c =>
+			OutlookCalendars = OutlookCalendarCache.Refresh().Select(c => new OutlookCalendarModelItem
 			{
-				OutlookCalendarModelItem item = new OutlookCalendarModelItem();
-				item.OutlookCalendarFolder = c;
-				return item;
+				OutlookCalendarFolder = c
 			}).ToList();
-			OutlookCalendars = outlookCalendars;
 
 			if (OutlookCalendars.Count() == 1)
 			{
@@ -139,11 +136,11 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 		{
 			return Task.Run(() =>
 			{
-				int GetColor(string data)
+				int GetColor(string outlookCalendarId)
 				{
 					if (WizardState.Timeline != null)
 					{
-						OutlookCalendar calendar = ((OutlookCalendarTimeline)WizardState.Timeline).OutlookCalendars.SingleOrDefault(c => c.OutlookCalendarId == data);
+						OutlookCalendar calendar = ((OutlookCalendarTimeline)WizardState.Timeline).OutlookCalendars.SingleOrDefault(c => c.OutlookCalendarId == outlookCalendarId);
 						if (calendar != null)
 						{
 							return calendar.Color;
@@ -184,8 +181,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 						timeline.UseCategories = UseCategories;
 						timeline.Description = "";
 						OutlookCalendarReader.ReadActivities(calendars, UseCategories,
-							() => timelineEntityFactory.Create<Group>((Timeline)timeline),
-							() => timelineEntityFactory.Create<Activity>((Timeline)timeline),
+							() => timelineEntityFactory.Create<Group>(timeline),
+							() => timelineEntityFactory.Create<Activity>(timeline),
 							Clock.Now().DateTime,
 							Clock.Now().AddDays(1).DateTime,
 							_globalAppSettings.GetOutlookSettings(null, false).ToReaderSettings());
