@@ -32,7 +32,7 @@ internal class EmbeddedData
         return ArrayStore.ReadObject(stream);
     }
 
-    public static string DecodeString()
+    public static string GetResourceName()
     {
         char[] chars = "u|".ToCharArray();
         int index = chars.Length;
@@ -60,7 +60,7 @@ internal class EmbeddedData
 
         static ArrayStore()
         {
-            resourceName = DecodeString;
+            resourceName = GetResourceName;
             Instance = new ArrayStore();
         }
 

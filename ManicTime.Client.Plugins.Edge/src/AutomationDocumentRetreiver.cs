@@ -21,7 +21,7 @@ namespace ManicTime.Client.Plugins.Edge
 			AutomationNodeRule[] rules = new AutomationNodeRule[ConstantTable.GetInt32(3)];
 			rules[ConstantTable.GetInt32(0)] = new AutomationNodeRule(ControlType.Edit, (Predicate<AutomationElement>)null);
 			rules[ConstantTable.GetInt32(4)] = new AutomationNodeRule(ControlType.Edit, (Predicate<AutomationElement>)null);
-			this._path = new AutomationPath(rules, (ILogger)this._logger, ConstantTable.GetInt32(4) != 0);
+			this._path = new AutomationPath(rules, this._logger, ConstantTable.GetInt32(4) != 0);
 		}
 
 		public DocumentInfo GetDocumentFromProcess(IntPtr windowHandle)

@@ -6,7 +6,7 @@ internal class ConstantTable
 {
 	private sealed class ConstantLoader
 	{
-		private static readonly ConstantTable.ResourceNameProvider nameProvider = new ConstantTable.ResourceNameProvider(ConstantTable.DefaultText);
+		private static readonly ConstantTable.ResourceNameProvider nameProvider = new ConstantTable.ResourceNameProvider(ConstantTable.GetResourceName);
 
 		public static readonly ConstantTable.ConstantLoader Instance = new ConstantTable.ConstantLoader();
 
@@ -24,65 +24,65 @@ internal class ConstantTable
 			this.Load(stream);
 		}
 
-		private void Load(Stream B_0)
+		private void Load(Stream stream)
 		{
-			BinaryReader binaryReader = new BinaryReader(B_0);
-			int num2 = binaryReader.ReadInt32() ^ 990186763;
-			if (num2 > 0)
+			BinaryReader binaryReader = new BinaryReader(stream);
+			int count = binaryReader.ReadInt32() ^ 990186763;
+			if (count > 0)
 			{
-				this.ints = new int[num2];
-				while ((num2 -= 1) >= 0)
+				this.ints = new int[count];
+				while ((count -= 1) >= 0)
 				{
-					this.ints[num2] = binaryReader.ReadInt32() ^ 193806331;
+					this.ints[count] = binaryReader.ReadInt32() ^ 193806331;
 				}
 			}
-			num2 = binaryReader.ReadInt32() ^ 1821080478;
-			if (num2 > 0)
+			count = binaryReader.ReadInt32() ^ 1821080478;
+			if (count > 0)
 			{
-				this.longs = new long[num2];
-				while ((num2 -= 1) >= 0)
+				this.longs = new long[count];
+				while ((count -= 1) >= 0)
 				{
-					this.longs[num2] = binaryReader.ReadInt64() ^ 946560952;
+					this.longs[count] = binaryReader.ReadInt64() ^ 946560952;
 				}
 			}
-			num2 = binaryReader.ReadInt32() ^ 942584230;
-			if (num2 > 0)
+			count = binaryReader.ReadInt32() ^ 942584230;
+			if (count > 0)
 			{
-				this.floats = new float[num2];
-				while ((num2 -= 1) >= 0)
+				this.floats = new float[count];
+				while ((count -= 1) >= 0)
 				{
-					this.floats[num2] = binaryReader.ReadSingle();
+					this.floats[count] = binaryReader.ReadSingle();
 				}
 			}
-			num2 = binaryReader.ReadInt32() ^ 1713339154;
-			if (num2 > 0)
+			count = binaryReader.ReadInt32() ^ 1713339154;
+			if (count > 0)
 			{
-				this.doubles = new double[num2];
-				while ((num2 -= 1) >= 0)
+				this.doubles = new double[count];
+				while ((count -= 1) >= 0)
 				{
-					this.doubles[num2] = binaryReader.ReadDouble();
+					this.doubles[count] = binaryReader.ReadDouble();
 				}
 			}
 		}
 
-		internal static Array ReadArray(Stream I_0)
+		internal static Array ReadArray(Stream stream)
 		{
-			BinaryReader binaryReader = new BinaryReader(I_0);
-			int num3 = binaryReader.ReadInt32() ^ 980434403;
-			string text = binaryReader.ReadString();
-			byte b = binaryReader.ReadByte();
-			if (b == 1)
+			BinaryReader binaryReader = new BinaryReader(stream);
+			int length = binaryReader.ReadInt32() ^ 980434403;
+			string typeName = binaryReader.ReadString();
+			byte typeCode = binaryReader.ReadByte();
+			if (typeCode == 1)
 			{
-				byte[] value = new byte[num3];
-				binaryReader.Read(value, 0, num3);
+				byte[] value = new byte[length];
+				binaryReader.Read(value, 0, length);
 				return value;
 			}
-			if (b == 2)
+			if (typeCode == 2)
 			{
-				return binaryReader.ReadChars(num3);
+				return binaryReader.ReadChars(length);
 			}
-			Array array = Array.CreateInstance(Type.GetType(text, true), num3);
-			ConstantTable.ConstantLoader.FillArray(b, array, num3, binaryReader);
+			Array array = Array.CreateInstance(Type.GetType(typeName, true), length);
+			ConstantTable.ConstantLoader.FillArray(typeCode, array, length, binaryReader);
 			return array;
 		}
 
@@ -136,35 +136,35 @@ internal class ConstantTable
 
 	private delegate string ResourceNameProvider();
 
-	public static int GetInt32(int B_0)
+	public static int GetInt32(int index)
 	{
-		return ConstantTable.ConstantLoader.Instance.ints[B_0];
+		return ConstantTable.ConstantLoader.Instance.ints[index];
 	}
 
-	public static long GetInt64(int B_0)
+	public static long GetInt64(int index)
 	{
-		return ConstantTable.ConstantLoader.Instance.longs[B_0];
+		return ConstantTable.ConstantLoader.Instance.longs[index];
 	}
 
-	public static float GetSingle(int B_0)
+	public static float GetSingle(int index)
 	{
-		return ConstantTable.ConstantLoader.Instance.floats[B_0];
+		return ConstantTable.ConstantLoader.Instance.floats[index];
 	}
 
-	public static double GetDouble(int B_0)
+	public static double GetDouble(int index)
 	{
-		return ConstantTable.ConstantLoader.Instance.doubles[B_0];
+		return ConstantTable.ConstantLoader.Instance.doubles[index];
 	}
 
-	public static Array Deserialize(byte[] B_0)
+	public static Array Deserialize(byte[] data)
 	{
-		using (Stream stream = ResourceStreamDecoder.Decode(new MemoryStream(B_0)))
+		using (Stream stream = ResourceStreamDecoder.Decode(new MemoryStream(data)))
 		{
 			return ConstantTable.ConstantLoader.ReadArray(stream);
 		}
 	}
 
-	public static string DefaultText()
+	public static string GetResourceName()
 	{
 		char[] array = "".ToCharArray();
 		int i = array.Length;

@@ -52,12 +52,7 @@ using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;name
 					return null;
 				}
 			}
-			DocumentInfo document = this._automationDocumentRetreiver.GetDocumentFromProcess(windowHandle);
-			if (document == null)
-			{
-				return null;
-			}
-			return document;
+			return this._automationDocumentRetreiver.GetDocumentFromProcess(windowHandle);
 		}
 
 		private static bool IsEdgeProcess(string processName, int? processId)

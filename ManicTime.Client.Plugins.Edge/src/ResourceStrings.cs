@@ -24,26 +24,26 @@ internal sealed class ResourceStrings
 			}
 		}
 
-		public string Lookup(int c)
+		public string Lookup(int id)
 		{
-			return this.entries[c];
+			return this.entries[id];
 		}
 	}
 
-	private delegate string StringDecoder(int p0);
+	private delegate string StringDecoder(int key);
 
-	public static string GetString(int c)
+	public static string GetString(int id)
 	{
-		return ResourceStrings.ResourceTable.Instance.Lookup(c);
+		return ResourceStrings.ResourceTable.Instance.Lookup(id);
 	}
 
-	public static string DecodeText(int c)
+	public static string DecodeText(int key)
 	{
 		char[] array = "áîþú".ToCharArray();
 		int num = array.Length;
 		while ((num -= 1) >= 0)
 		{
-			array[num] = (char)(array[num] ^ 138 ^ c);
+			array[num] = (char)(array[num] ^ 138 ^ key);
 		}
 		return new string(array);
 	}
