@@ -17,8 +17,7 @@ namespace Plugins.Acrobat
 		private DocumentInfo info;
 		protected override bool CheckForProcess(ApplicationInfo application)
 		{
-			var title = application.ClassName;
-			return title.Equals(Resources.Acrobat, StringComparison.OrdinalIgnoreCase); 
+			return application.ClassName.Equals(Resources.Acrobat, StringComparison.OrdinalIgnoreCase); 
 		}
 		protected override DocumentInfo GetDocumentInfo(ApplicationInfo application)
 		{

@@ -11,7 +11,7 @@ namespace Plugins.AutoDeskInventor
     [DocumentRetreiver(DocumentCacheOption = DocumentCacheOption.SecondBased)]
     public class InventorRetriever : DocumentRetreiverBase
     {
-        private const uint _loRef = 2147549450;
+        private const uint RPC_E_SERVERCALL_RETRYLATER = 0x8001010A;
         protected override bool CheckForProcess(ApplicationInfo application)
         {
             return application.ProcessName.Contains("Inventor", StringComparison.OrdinalIgnoreCase);
@@ -36,7 +36,7 @@ namespace Plugins.AutoDeskInventor
                 _documentCache[application.ApplicationProcessPath] = documentInfo;
                 return documentInfo;
             }
-            catch (COMException e) when ((uint)e.HResult == _loRef)
+            catch (COMException e) when ((uint)e.HResult == RPC_E_SERVERCALL_RETRYLATER)
             {
                 // Inventor is busy: keep the last answer for this process path.
                 return _documentCache.GetValueOrDefault(application.ApplicationProcessPath);
